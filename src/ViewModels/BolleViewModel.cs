@@ -1,0 +1,117 @@
+using DraveRen.Models;
+using DraveRen.Persist;
+using DraveRen.Services;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+
+namespace DraveRen.ViewModels
+{
+    public class BolleViewModel : PagerViewModel<Bolla>
+    {
+        public BolleViewModel()
+        {
+            Title = "Carico/Scarico";
+            _info = new List<PersistFieldInfo>() {
+                new PersistFieldInfo() {Name="Data",Tipo= typeof(DateTime)},
+                new PersistFieldInfo() {Name="EseguitoDa" ,Tipo= typeof(string)},
+                new PersistFieldInfo() {Name="Da" ,Tipo= typeof(string)},
+                new PersistFieldInfo() {Name="Verso" ,Tipo= typeof(string)},
+                new PersistFieldInfo() {Name="VersoCliente" ,Tipo= typeof(bool)},
+            };
+            _initTask = _dataStore.InitAsync("bolle", _info);
+        }
+
+        protected override Hashtable FillFields(Bolla item, List<PersistFieldInfo> info)
+        {
+            Hashtable field = base.FillFields(item, info);
+            field.Add("Data", item.Data);
+            field.Add("EseguitoDa", item.EseguitoDa);
+            // Only the ids of the endpoints are stored, so Da and Verso must not be null here.
+            field.Add("Da", item.Da.Id);
+            field.Add("Verso", item.Verso.Id);
+            // VersoCliente is true whenever the destination is not a Dipendente, so any other
+            // destination type counts as the customer.
+            field.Add("VersoCliente", typeof(Dipendente) != item.Verso.GetType());
+            return field;
+        }
+
+        protected override async void OnAddItem(object obj)
+        {
+            // Android gets the mobile layout and every other platform gets the full page, both for
+            // new slips and for edits.
+            if (Device.RuntimePlatform == "Android")
+                await Shell.Current.GoToAsync(nameof(Views.NewBollaMobilePage));
+            else
+                await Shell.Current.GoToAsync(nameof(Views.NewBollaPage));
+        }
+
+        protected override async void OnItemSelected(Bolla item)
+        {
+            if (item == null)
+                return;
+
+            if (Device.RuntimePlatform == "Android")
+            {
+                Views.NewBollaMobilePage.EditItem = await DataStore.GetItemAsync(item.Id);
+                await Shell.Current.GoToAsync(nameof(Views.NewBollaMobilePage));
+            }
+            else
+            {
+                Views.NewBollaPage.EditItem = await DataStore.GetItemAsync(item.Id);
+                await Shell.Current.GoToAsync(nameof(Views.NewBollaPage));
+            }
+        }
+
+        /// <summary>
+        /// The slip is saved first, then each line moves quantities: it is subtracted at the source
+        /// and added at the destination.
+        /// </summary>
+        internal async Task AddBollaAsync(Bolla Item)
+        {
+            await OperationAdd(Item);
+
+            var sorgente = AppManager.Stock.GetMagazzino(Item.Da.Id);
+            var destibnatario = AppManager.Stock.GetMagazzino(Item.Verso.Id);
+            // scaling stock
+            foreach (var stock in Item.Stocks)
+            {
+                // Lines are matched by Codice only; a code missing at the source is not
+                // subtracted, so it adds stock without reducing any.
+                Stock gig = sorgente.FirstOrDefault(o => o.Codice == stock.Codice);
+                if (gig != null)
+                {
+                    // Nothing stops Pezzi going below zero, for example 3 on hand minus 5 moved
+                    // leaves -2.
+                    gig.Pezzi -= stock.Pezzi;
+                    gig.UltimoSpostamento = DateTime.Now;
+                    await AppManager.Stock.OperationEdit(gig);
+                }
+                // This destination id gets no merge or new row, so goods sent there only leave the
+                // source.
+                if (Item.Verso.Id != "55537a4f-0cb6-48e5-8095-d9b14dc7edb6") // cliente always recive new item, not aggregate
+                {
+                    gig = destibnatario.FirstOrDefault(o => o.Codice == stock.Codice);
+                    if (gig != null)
+                    {
+                        gig.Pezzi += stock.Pezzi;
+                        gig.UltimoSpostamento = DateTime.Now;
+                        await AppManager.Stock.OperationEdit(gig);
+                    }
+                    else
+                    {
+                        // With no matching row at the destination, the slip line itself is stored
+                        // as a new stock row placed at the destination.
+                        stock.Nuovo = false;
+                        stock.Posizione = Item.Verso.Id;
+                        stock.UltimoSpostamento = DateTime.Now;
+                        await AppManager.Stock.OperationAdd(stock);
+                    }
+                }
+            }
+        }
+    }
+}
