@@ -1,6 +1,7 @@
 using DraveRen.Models;
 using DraveRen.Persist;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 

@@ -31,9 +31,7 @@ namespace DraveRen.ViewModels
 
             if (!p)
             {
-                // This failure is sent under "Errore" while the checks above use "Error", so a
-                // subscriber to one message name will not get the other.
-                MessagingCenter.Send<Exception>(new ArgumentException("Credenziali non corrette"), "Errore");
+                MessagingCenter.Send<Exception>(new ArgumentException("Credenziali non corrette"), "Error");
                 return;
             }
             // Go to the main page

@@ -2,6 +2,7 @@ using DraveRen.Models;
 using DraveRen.Persist;
 using DraveRen.Views;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -3,6 +3,7 @@ using DraveRen.Persist;
 using DraveRen.Services;
 using DraveRen.Views;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;

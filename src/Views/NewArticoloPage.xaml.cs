@@ -1,7 +1,6 @@
 using DraveRen.Models;
 using DraveRen.Services;
 using DraveRen.ViewModels;
-using Syncfusion.Licensing;
 using System;
 using System.Collections.Generic;
 using System.Linq;

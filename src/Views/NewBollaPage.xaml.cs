@@ -7,7 +7,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DraveRen.Services;
 using static Forms9Patch.PrintService;
-using Syncfusion.Pdf.Parsing;
 using System.Text;
 
 namespace DraveRen.Views

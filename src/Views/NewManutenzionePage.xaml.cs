@@ -7,10 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using QRCodeScanner;
-using ZXing;
-using ZXing.QrCode;
-using ZXing.Mobile;
 using Xamarin.Essentials;
 using System.IO;
 

@@ -204,9 +204,8 @@ namespace DraveRen.Views
             sb.Append(ht);
 
             string color = "#fff;";
-            // The report iterates Magazzini, not the paged viewModel items, so it prints whatever
-            // that collection holds.
-            foreach (var stock in Magazzini)
+            // The report iterates the rows shown on screen (the current page of viewModel).
+            foreach (var stock in viewModel.Page)
             {
                 ht = $"<div style='display:flex; flex-direction:row; padding: 0 12px; background:" + color + $"'><p style='flex:1;'>{stock.Codice}</p><p style='flex:5;'>{stock.Descrizione}</p><p style='flex:1;'>{stock.Quanto}</p><p style='flex:1;'>{stock.Esterni}</p></div>";
                 sb.Append(ht);
@@ -229,7 +228,7 @@ namespace DraveRen.Views
             await Forms9Patch.PrintService.PrintAsync(ww, "MagazzinoAttrezzi", Forms9Patch.FailAction.ShowAlert);
         }
 
-        private async void LottiListView_ItemSelected(object sender, Forms9Patch.SelectedItemChangedEventArgs e)
+        private async void LottiListView_ItemSelected(object sender, Xamarin.Forms.SelectedItemChangedEventArgs e)
         {
             // Selections that are not a Stock, such as a cleared selection, are ignored.
             if (!(e.SelectedItem is Stock stock)) return;

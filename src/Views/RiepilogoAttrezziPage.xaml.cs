@@ -17,7 +17,7 @@ namespace DraveRen.Views
     public partial class RiepilogoAttrezziPage : ContentPage
     {
         /// <summary>
-        /// This is the collection the printed report iterates.
+        /// Not filled by this page; the printed report iterates the shown rows (viewModel.Page).
         /// </summary>
         public ObservableCollection<Stock> Magazzini { get; set; } = new ObservableCollection<Stock>();
 
@@ -203,8 +203,8 @@ namespace DraveRen.Views
             sb.Append(ht);
             // Row backgrounds alternate between the two colours.
             string color = "#fff;";
-            // The report lists Magazzini, not the paged summary shown on screen.
-            foreach (var stock in Magazzini)
+            // The report lists the rows shown on screen (the current page of the summary).
+            foreach (var stock in viewModel.Page)
             {
                 ht = $"<div style='display:flex; flex-direction:row; padding: 0 12px; background:" + color + $"'>" +
                     $"<p style='flex:1;'>{stock.Codice}</p>" +
@@ -228,7 +228,7 @@ namespace DraveRen.Views
             await Forms9Patch.PrintService.PrintAsync(wv, "MagazzinoAttrezzi");
         }
 
-        private async void LottiListView_ItemSelected(object sender, Forms9Patch.SelectedItemChangedEventArgs e)
+        private async void LottiListView_ItemSelected(object sender, Xamarin.Forms.SelectedItemChangedEventArgs e)
         {
             Stock item = e.SelectedItem as Stock;
 

@@ -6,11 +6,13 @@ using DraveRen.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
-using Syncfusion.Licensing;
 using DraveRen.Services;
 using System.Text;
 using DraveRen.Views.CellTemplate;
 using DraveRen.ViewModels;
+using Newtonsoft.Json;
+using System.Collections.ObjectModel;
+using System.Threading.Tasks;
 
 namespace DraveRen.Views
 {
@@ -47,6 +49,36 @@ namespace DraveRen.Views
             AppManager.Stock.Loaded += Stock_Loaded1;
 
         }
+
+        /// <summary>
+        /// The arguments are not used: the page shows the same summary as RiepilogoPage().
+        /// </summary>
+        public RiepilogoPage(string session, string _condizioneiniziale, int _posizion = 1)
+            : this()
+        {
+        }
+
+        /// <summary>
+        /// The summary rows (all pages), bound by the empty-list frame and the footer.
+        /// </summary>
+        public ObservableCollection<Stock> Stock => viewModel.Items;
+
+        public string CapacitaScaffali => $"Pezzi: {viewModel.Items.Sum(o => o.Pezzi)}";
+
+        public string FornitoreDistinti => $"Fornitori: {viewModel.Items.Select(o => o.Fornitore).Where(o => !string.IsNullOrEmpty(o)).Distinct().Count()}";
+
+        public Command RefreshCommand => new Command(() =>
+        {
+            // The list is rebuilt by Stock_Loaded1 when the load ends.
+            AppManager.Stock.LoadItemsCommand.Execute(null);
+            IsBusy = false;
+        });
+
+        public Command CSVCommand => new Command(async () => await EsportaCSV());
+
+        public Command CorrelaRecords => new Command(CaricaDatiPaged);
+
+        private RiepilogoPage vDataSource => this;
 
         private void Stock_Loaded1(object sender, EventArgs e)
         {
@@ -197,6 +229,9 @@ namespace DraveRen.Views
                     viewModel.Items.Insert(0, stock);
             }
             viewModel.SyncPage();
+            OnPropertyChanged(nameof(Stock));
+            OnPropertyChanged(nameof(CapacitaScaffali));
+            OnPropertyChanged(nameof(FornitoreDistinti));
         }
 
         private Stock CreaStock(Models.Articolo articolo, IEnumerable<Stock> righe, IEnumerable<Stock> righeDipendente)
@@ -244,6 +279,231 @@ namespace DraveRen.Views
         private void Stock_Loaded(object sender, EventArgs e)
         {
             CaricaDatiPaged();
+        }
+
+        public async void ToolbarItem_Clicked(object sender, EventArgs e)
+        {
+            if (sender == esporta)
+                await EsportaCSV();
+            else
+                await Stampa();
+        }
+
+        /// <summary>
+        /// Exports every summary row (all pages) as CSV through the platform's file exporter.
+        /// </summary>
+        private async Task EsportaCSV()
+        {
+            StringBuilder sb = new StringBuilder();
+            sb.Append("Codice;Descrizione;Kit;Prezzo;Quantità;Scaffale;Scorta;Esterni;Usato;Scaf. Usato;Fornitore\r\n");
+            foreach (Stock stock in viewModel.Items)
+                sb.Append($"{Csv(stock.Codice)};{Csv(stock.Descrizione)};{Csv(stock.IsKit)};{stock.Prezzo};{stock.Pezzi};{Csv(stock.Scaffale)};{stock.Scorta};{stock.Esterni};{stock.Usato};{Csv(stock.ScaffaleUsato)};{Csv(stock.Fornitore)}\r\n");
+            await DependencyService.Get<IFileExporter>().ExportCsvAsync(sb, "Riepilogo");
+        }
+
+        // Quotes a text field so a ';' or a quote inside it does not break the row.
+        private static string Csv(string testo) => "\"" + (testo ?? "").Replace("\"", "\"\"") + "\"";
+
+        /// <summary>
+        /// Prints the rows shown on screen (the current page) as HTML, like RiepilogoAttrezziPage.
+        /// </summary>
+        private async Task Stampa()
+        {
+            StringBuilder sb = new StringBuilder();
+
+            var ht = $"<!DOCTYPE html><html><head><title>Riepilogo magazzino del {DateTime.Now}</title ></head><body style='font-Size:0.8em;line-height:1em'>";
+            sb.Append(ht);
+            ht = $"<h2>Riepilogo magazzino del {DateTime.Now}</h2>";
+            sb.Append(ht);
+            if (!string.IsNullOrEmpty(searchbar1.Text))
+            {
+                ht = $"<p>Filtro: <b>{searchbar1.Text}</b></p>";
+                sb.Append(ht);
+            }
+            ht = $"<div style='display:flex; flex-direction:row; padding: 0 24px; background:#c6c6c6;'>" +
+                $"<p style='flex:1; '>Codice</p>" +
+                $"<p style='flex:5; '>Descrizione</p>" +
+                $"<p style='flex:1; '>Quantità</p>" +
+                $"<p style='flex:1; '>Scaffale</p>" +
+                $"<p style='flex:1; '>Esterni</p>" +
+                $"<p style='flex:1; '>Usato</p>" +
+                $"</div>";
+            sb.Append(ht);
+            // Row backgrounds alternate between the two colours.
+            string color = "#fff;";
+            foreach (var stock in viewModel.Page)
+            {
+                ht = $"<div style='display:flex; flex-direction:row; padding: 0 12px; background:" + color + $"'>" +
+                    $"<p style='flex:1;'>{stock.Codice}</p>" +
+                    $"<p style='flex:5;'>{stock.Descrizione}</p>" +
+                    $"<p style='flex:1;'>{stock.Pezzi}</p>" +
+                    $"<p style='flex:1;'>{stock.Scaffale}</p>" +
+                    $"<p style='flex:1;'>{stock.Esterni}</p>" +
+                    $"<p style='flex:1;'>{stock.Usato}</p>" +
+                    $"</div>";
+                sb.Append(ht);
+                if (color == "#fff;")
+                    color = "#f0f0f0";
+                else
+                    color = "#fff;";
+            }
+            sb.Append("</body></html>");
+
+            WebView wv = new WebView();
+            Forms9Patch.WebViewPrintEffect.ApplyTo(wv);
+            wv.Source = new HtmlWebViewSource { Html = sb.ToString() };
+            await Forms9Patch.PrintService.PrintAsync(wv, "Riepilogo");
+        }
+
+        /// <summary>
+        /// Handler for the "&lt;&lt;" button.
+        /// </summary>
+        private void Button_Clicked(object sender, EventArgs e)
+        {
+            viewModel.PrevPage();
+        }
+
+        /// <summary>
+        /// Handler for the "&gt;&gt;" button.
+        /// </summary>
+        private void Button_Clicked_1(object sender, EventArgs e)
+        {
+            viewModel.NextPage();
+        }
+
+        private async void LottiListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
+        {
+            Stock item = e.SelectedItem as Stock;
+
+            // SelectedItem is null when the selection is cleared.
+            if (item == null)
+                return;
+            // Non-admins open the list of holders for the code; admins open the article for
+            // editing.
+            if (!AppManager.IsAdmin)
+            {
+                SelectDipeStockPage.Codice = item.Codice;
+                await Navigation.PushAsync(new SelectDipeStockPage());
+                return;
+            }
+            var arti = AppManager.Articoli.Items.FirstOrDefault(o => o.Codice == item.Codice);
+            if (arti == null)
+                return;
+
+            NewArticoloPage.EditItem = await AppManager.Articoli.DataStore.GetItemAsync(arti.Id);
+            await Shell.Current.GoToAsync(nameof(NewArticoloPage));
+        }
+
+        /// <summary>
+        /// Writes the row's shelves on every stored stock row of the same code, then rebuilds the
+        /// list.
+        /// </summary>
+        private async void MovimentaScaffale(Stock stock)
+        {
+            foreach (Stock riga in await AppManager.Stock.GetStocks(stock.Codice))
+            {
+                riga.ScaffaleUsato = stock.ScaffaleUsato;
+                riga.ScaffaleEsterni = stock.ScaffaleEsterni;
+                await AppManager.Stock.OperationEdit(riga);
+            }
+            CaricaDatiPaged();
+        }
+
+        /// <summary>
+        /// Opens the shelf picker for the row's external stock; only the "ESTERNI" group of the
+        /// confirmed selection is applied, other groups are ignored.
+        /// </summary>
+        private void Esterni_Clicked(object sender, EventArgs e)
+        {
+            var frm = sender as Button;
+            var bindingContext = frm?.BindingContext as Stock;
+            var cb = new ChangeBox(bindingContext)
+            {
+                AbortAction = () =>
+                {
+                    Navigation.PopModalAsync();
+                },
+                ConfirmAction = (scaf) =>
+                {
+                    // If the group holds several items, each overwrites the previous one, so the
+                    // last item's code wins.
+                    foreach (var grp in scaf)
+                    {
+                        switch (grp.Description)
+                        {
+                            case "ESTERNI":
+                                foreach (var nsc in grp.Items)
+                                {
+                                    bindingContext.ScaffaleEsterni = nsc.Codice;
+                                }
+                                break;
+                        }
+                    }
+                    // The modal is popped before the move is saved, so the picker closes even
+                    // while MovimentaScaffale runs.
+                    Navigation.PopModalAsync();
+                    vDataSource.MovimentaScaffale(bindingContext);
+                }
+            };
+            Navigation.PushModalAsync(cb, true);
+        }
+
+        /// <summary>
+        /// Same flow as Esterni_Clicked, but only the "USATO" group sets the used-goods shelf.
+        /// </summary>
+        private void Usato_Clicked(object sender, EventArgs e)
+        {
+            var frm = sender as Button;
+            var bindingContext = frm?.BindingContext as Stock;
+            var cb = new ChangeBox(bindingContext)
+            {
+                AbortAction = () =>
+                {
+                    Navigation.PopModalAsync();
+                },
+                ConfirmAction = (scaf) =>
+                {
+                    foreach (var grp in scaf)
+                    {
+                        switch (grp.Description)
+                        {
+                            case "USATO":
+                                foreach (var nsc in grp.Items)
+                                {
+                                    // With several items in the group, the last code assigned is
+                                    // the one kept.
+                                    bindingContext.ScaffaleUsato = nsc.Codice;
+                                }
+                                break;
+                        }
+                    }
+                    Navigation.PopModalAsync();
+                    vDataSource.MovimentaScaffale(bindingContext);
+                }
+            };
+            Navigation.PushModalAsync(cb, true);
+        }
+
+        private void Quanto_Clicked(object sender, EventArgs e)
+        {
+            var frm = sender as Button;
+            int? qta = frm?.BindingContext as int?;
+        }
+
+        private async void Button_Clicked_2(object sender, EventArgs e)
+        {
+            // Reads the tapped button's row, so the link opened is that row's.
+            var item = (sender as Button)?.BindingContext as Stock;
+            if (item == null)
+                return;
+            // Compared with true so a null HasLink skips opening the browser.
+            if (item.HasLink == true)
+                await Browser.OpenAsync(item.Link, new BrowserLaunchOptions()
+                { 
+                    LaunchMode = BrowserLaunchMode.External,
+                    TitleMode = BrowserTitleMode.Hide, 
+                    PreferredControlColor = Color.DarkBlue
+                });
         }
     }
 }

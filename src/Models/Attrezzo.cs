@@ -1,0 +1,6 @@
+namespace DraveRen.Models
+{
+    public class Attrezzo : Articolo
+    {
+    }
+}

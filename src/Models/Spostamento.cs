@@ -1,0 +1,7 @@
+namespace DraveRen.Models
+{
+    // Spostamento di attrezzatura
+    public class Spostamento : Bolla
+    {
+    }
+}

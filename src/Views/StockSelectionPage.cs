@@ -1,0 +1,14 @@
+// PLACEHOLDER: replaced by the real page.
+using System;
+using System.Collections.Generic;
+using DraveRen.Models;
+using Xamarin.Forms;
+
+namespace DraveRen.Views
+{
+    public class StockSelectionPage : ContentPage
+    {
+        public static string Magazzino;
+        public static event EventHandler<object> Selezionato;
+    }
+}
