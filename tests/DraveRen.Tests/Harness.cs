@@ -45,9 +45,10 @@ namespace DraveRen.Tests
         {
             Phone.Init(platform);
             if (!keepData) EmptyDatabase();
-            if (File.Exists(AppManager.DatabasePath)) File.Delete(AppManager.DatabasePath);
+            var remembered = new LocalDB<UserDB>(AppManager.DatabasePath);
+            remembered.ClearAsync().Wait();
             if (login != null)
-                new LocalDB<UserDB>(AppManager.DatabasePath).SaveItemAsync(new UserDB { Username = login, Password = password }).Wait();
+                remembered.SaveItemAsync(new UserDB { Username = login, Password = password }).Wait();
             // What a new process starts with.
             Ui.Invoke(() =>
             {
