@@ -11,12 +11,11 @@ namespace DraveRen.Persist
         public string Name { get; set; }
         public string Id { get; set; }
         public PersistUnitStatus Status { get; set; }
-        public PersistUnitType Type { get; set; }
         // L'oggetto in JSON
         public string Data { get; set; }
         // Nome colonna -> valore
         public Hashtable Fields { get; set; }
-        // Colonne dello store (per INIT e per filtrare Fields)
+        // Colonne dello store (per INIT)
         public List<PersistFieldInfo> Info { get; set; }
         public DateTime Modificato { get; set; }
     }

@@ -17,64 +17,36 @@ namespace DraveRen.Services
     /// </summary>
     public class UniversalDataStore<T> : IDataStore<T> where T : Item
     {
-        readonly object _lock = new object();
         string _store;
         List<PersistFieldInfo> _info;
         Task _initTask;
-        IAdapter _adapter;
 
         // Non tocca l'adapter: un'istanza statica nasce prima di AppManager.Init
         public UniversalDataStore()
         {
         }
 
-        IAdapter Adapter
-        {
-            get
-            {
-                if (_adapter == null)
-                    _adapter = AppManager.PrimaryAdapter;
-                if (_adapter == null)
-                    throw new InvalidOperationException("AppManager.PrimaryAdapter non impostato");
-                return _adapter;
-            }
-        }
+        IAdapter Adapter => AppManager.PrimaryAdapter;
 
-        public bool IsInit
-        {
-            get
-            {
-                lock (_lock)
-                    return _initTask != null && !_initTask.IsFaulted && !_initTask.IsCanceled;
-            }
-        }
+        public bool IsInit => _initTask != null;
 
         public Task InitAsync(string store, List<PersistFieldInfo> info = null)
         {
-            lock (_lock)
+            if (_initTask == null)
             {
-                if (_initTask != null && !_initTask.IsFaulted && !_initTask.IsCanceled && _store == store)
-                    return _initTask;
                 _store = store;
                 _info = info;
-                _initTask = Task.Run(() => Adapter.ExecuteSpecialAsync("INIT", NewUnit()));
-                return _initTask;
+                _initTask = Adapter.ExecuteSpecialAsync("INIT", NewUnit());
             }
+            return _initTask;
         }
 
-        // false se lo store non è mai stato inizializzato; ritenta un'inizializzazione fallita
+        // false se lo store non è mai stato inizializzato
         async Task<bool> ReadyAsync()
         {
-            Task t;
-            lock (_lock)
-            {
-                if (_store == null)
-                    return false;
-                if (_initTask.IsFaulted || _initTask.IsCanceled)
-                    _initTask = Task.Run(() => Adapter.ExecuteSpecialAsync("INIT", NewUnit()));
-                t = _initTask;
-            }
-            await t;
+            if (_initTask == null)
+                return false;
+            await _initTask;
             return true;
         }
 
@@ -85,8 +57,6 @@ namespace DraveRen.Services
 
         PersistUnit ToUnit(T item, Hashtable fieldValues, PersistUnitStatus status)
         {
-            if (string.IsNullOrEmpty(item.Id))
-                item.Id = Guid.NewGuid().ToString();
             var pu = NewUnit();
             pu.Id = item.Id;
             pu.Status = status;
@@ -97,25 +67,23 @@ namespace DraveRen.Services
 
         T FromUnit(PersistUnit pu)
         {
-            if (pu == null || string.IsNullOrEmpty(pu.Data))
-                return null;
-            var item = JsonConvert.DeserializeObject<T>(pu.Data, ModelJson.Settings);
-            if (item != null && string.IsNullOrEmpty(item.Id))
-                item.Id = pu.Id;
-            return item;
+            return pu == null ? null : JsonConvert.DeserializeObject<T>(pu.Data, ModelJson.Settings);
         }
 
         public async Task<bool> AddItemAsync(T item, Hashtable fieldValues = null)
         {
-            if (item == null || !await ReadyAsync())
+            if (!await ReadyAsync())
                 return false;
+            // Some callers leave the Id to the store
+            if (item.Id == null)
+                item.Id = Guid.NewGuid().ToString();
             await Adapter.SaveAsync(ToUnit(item, fieldValues, PersistUnitStatus.New));
             return true;
         }
 
         public async Task<bool> UpdateItemAsync(T item, Hashtable fieldValues = null)
         {
-            if (item == null || !await ReadyAsync())
+            if (!await ReadyAsync())
                 return false;
             await Adapter.SaveAsync(ToUnit(item, fieldValues, PersistUnitStatus.Updated));
             return true;
@@ -123,7 +91,7 @@ namespace DraveRen.Services
 
         public async Task<bool> DeleteItemAsync(string id)
         {
-            if (id == null || !await ReadyAsync())
+            if (!await ReadyAsync())
                 return false;
             var pu = NewUnit();
             pu.Id = id;
@@ -132,7 +100,7 @@ namespace DraveRen.Services
 
         public async Task<T> GetItemAsync(string id)
         {
-            if (id == null || !await ReadyAsync())
+            if (!await ReadyAsync())
                 return null;
             var pu = NewUnit();
             pu.Id = id;
@@ -145,12 +113,11 @@ namespace DraveRen.Services
             if (!await ReadyAsync())
                 return new List<T>();
             List<PersistUnit> units;
-            var where = param?.Where(o => !string.IsNullOrWhiteSpace(o)).ToList();
-            if (where == null || where.Count == 0)
+            if (param == null)
                 units = await Adapter.ReadListAsync(NewUnit());
             else
-                units = await Adapter.ReadListAsync(NewUnit(), string.Join(" AND ", where.Select(o => "(" + o + ")")));
-            return units.Select(FromUnit).Where(o => o != null).ToList();
+                units = await Adapter.ReadListAsync(NewUnit(), string.Join(" AND ", param.Select(o => "(" + o + ")")));
+            return units.Select(FromUnit).ToList();
         }
 
         public async void LoadAsyncItemsAsync(Carica carica, Carica rimuovi, bool descending = false, bool annoRegolato = false, int lastCreated = 0)
@@ -179,9 +146,9 @@ namespace DraveRen.Services
             {
                 if (!await ReadyAsync())
                     return;
-                var units = await Adapter.ReadListAsync(NewUnit(), "`Modificato` > '" + Date(data) + "'");
-                foreach (var item in units.Select(FromUnit).Where(o => o != null))
-                    aggiorna?.Invoke(item);
+                var units = await Adapter.ReadListAsync(NewUnit());
+                foreach (var pu in units.Where(o => o.Modificato > data))
+                    aggiorna?.Invoke(FromUnit(pu));
             }
             catch (Exception ex)
             {
@@ -195,8 +162,8 @@ namespace DraveRen.Services
             try
             {
                 var units = await Adapter.ReadListAsync(new PersistUnit { Name = archivio });
-                foreach (var item in units.Select(FromUnit).Where(o => o != null))
-                    caricamento?.Invoke(item);
+                foreach (var pu in units)
+                    caricamento?.Invoke(FromUnit(pu));
                 return true;
             }
             catch (Exception ex)

@@ -171,7 +171,7 @@ namespace DraveRen.ViewModels
                 if (AppManager.IsAdmin)
                 {
                     Items.Add(new Item { Id = "import_art", Nome = "Importa Articoli", Descrizione = "Importazione da csv degli articoli." });
-                    Items.Add(new Item { Id = "update_art", Nome = "Aggironamento Listino", Descrizione = "Aggiornamento dei prezzi da csv." });                    
+                    Items.Add(new Item { Id = "update_art", Nome = "Aggiornamento Listino", Descrizione = "Aggiornamento dei prezzi da csv." });                    
                     Items.Add(new Item { Id = "anag_dip", Nome = "Tecnici", Descrizione = "Anagrafica dei dipendenti." });
                     Items.Add(new Item { Id = "anag_forni", Nome = "Fornitori", Descrizione = "Anagrafica dei fornitori." });
                     Items.Add(new Item { Id = "anag_mezzi", Nome = "Mezzi", Descrizione = "Anagrafica dei mezzi." });

@@ -95,6 +95,12 @@ namespace DraveRen.ViewModels
             OnPropertyChanged("Ordini");
         }
 
+        public override async Task OperationAdd(Ordine item)
+        {
+            await base.OperationAdd(item);
+            OnPropertyChanged("Ordini");
+        }
+
         public override async Task OperationDelete(Ordine item)
         {
             await base.OperationDelete(item);

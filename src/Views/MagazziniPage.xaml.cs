@@ -45,6 +45,9 @@ namespace DraveRen.Views
                     AppManager.Articoli.LoadItemsCommand.Execute(null);
                 }
             }
+            // The Riepilogo rows need the articles for technicians too.
+            else if (!AppManager.Articoli.IsLoaded)
+                AppManager.Articoli.LoadItemsCommand.Execute(null);
 
             // On Android the print item is removed and the mobile summary page is used, which
             // leaves riep null there.

@@ -41,7 +41,7 @@ namespace DraveRen.Views
                 // The handler fills the quantity field once the stock list has loaded; if it is
                 // already loaded, it runs at once instead.
                 AppManager.StockAttrezzi.Loaded += this.Stock_Loaded;
-                AppManager.Stock.LoadItemsCommand.Execute(null);
+                AppManager.StockAttrezzi.LoadItemsCommand.Execute(null);
             }
             else
                 this.Stock_Loaded(this, null);
@@ -60,7 +60,8 @@ namespace DraveRen.Views
                 return;
             
             var items = await AppManager.StockAttrezzi.GetDisponibilita(Item.Codice);
-            var magazzino = items.FirstOrDefault(o => o.Posizione == IdMagazzino);
+            // GetDisponibilita gives each row the holder's name and no Posizione.
+            var magazzino = items.FirstOrDefault(o => o.Nome == "Magazzino principale");
             if (magazzino != null)
                 mago.Text = magazzino.Quanto.ToString();
             else

@@ -100,6 +100,8 @@ namespace DraveRen.Views
                 Dipendente verz = verso_picker.SelectedItem as Dipendente;
                 Item.Da = daz;
                 Item.Verso = verz;
+                if (verz.Id == "55537a4f-0cb6-48e5-8095-d9b14dc7edb6") verz.Cognome = entry_cliente.Text;
+                Item.EseguitoDa = AppManager.Operatore;
                 Item.Nuovo = false;
                 await _viewModel.AddBollaAsync(Item);
             }

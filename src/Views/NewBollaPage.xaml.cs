@@ -96,6 +96,8 @@ namespace DraveRen.Views
                 Dipendente verz = (Dipendente)verso_picker.SelectedItem;
                 Item.Da = daz;
                 Item.Verso = verz;
+                if (verz.Id == "55537a4f-0cb6-48e5-8095-d9b14dc7edb6") verz.Cognome = entry_cliente.Text;
+                Item.EseguitoDa = AppManager.Operatore;
                
                 // Nuovo is cleared before the add call, so a saved note later fails the first
                 // check in save_Clicked.

@@ -21,6 +21,9 @@ namespace DraveRen.Views
             InitializeComponent();
 
             _viewModel = AppManager.Ordini;            
+            // The import looks codes up in the articles, which nothing else loads.
+            if (!AppManager.Articoli.IsLoaded)
+                AppManager.Articoli.LoadItemsCommand.Execute(null);
         }
 
         protected override void OnAppearing()

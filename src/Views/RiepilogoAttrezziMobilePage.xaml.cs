@@ -41,9 +41,10 @@ namespace DraveRen.Views
                 Device.BeginInvokeOnMainThread(() => Cerca(searchbar1.Text));
             };
 
-            // The list is rebuilt whenever the stock collection finishes loading, as well as on
+            // The list is rebuilt whenever the stock collection or the tools list finishes loading, as well as on
             // each appearance.
             AppManager.StockAttrezzi.Loaded += Stock_Loaded1;
+            AppManager.Attrezzi.Loaded += Stock_Loaded1;
 
         }
 
@@ -577,10 +578,8 @@ namespace DraveRen.Views
                         EseguitoDa = AppManager.Operatore
                     };
                     _bolla.Stocks.Add(sposta);
-                    await Shell.Current.GoToAsync("SelectionDipendentePage");
-                    // Escludi is set after navigating here, unlike in the non-admin flow where it
-                    // is set before.
                     SelectionDipendentePage.Escludi = dipe;
+                    await Shell.Current.GoToAsync("SelectionDipendentePage");
                     SelectionDipendentePage.Selezionato -= SelectionDipendentePage_Selezionato;
                     SelectionDipendentePage.Selezionato += SelectionDipendentePage_Selezionato;
                 }

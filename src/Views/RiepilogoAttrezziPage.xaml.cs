@@ -48,8 +48,9 @@ namespace DraveRen.Views
                     Cerca(searchbar1.Text);
                 });
             };
-            // The list is rebuilt whenever the stock store finishes loading.
+            // The list is rebuilt whenever the stock store or the tools list finishes loading.
             AppManager.StockAttrezzi.Loaded += Stock_Loaded1;
+            AppManager.Attrezzi.Loaded += Stock_Loaded1;
         }
 
         private void Stock_Loaded1(object sender, EventArgs e)
@@ -510,9 +511,9 @@ namespace DraveRen.Views
                         EseguitoDa = AppManager.Operatore,
                     };
                     _bolla.Stocks.Add(sposta);
-                    await Shell.Current.GoToAsync($"SelectionDipendentePage");
                     // The current holder is passed as Escludi to the selection page.
                     SelectionDipendentePage.Escludi = dipe;
+                    await Shell.Current.GoToAsync($"SelectionDipendentePage");
                     SelectionDipendentePage.Selezionato -= SelectionDipendentePage_Selezionato;
                     SelectionDipendentePage.Selezionato += SelectionDipendentePage_Selezionato;
                 }

@@ -47,6 +47,7 @@ namespace DraveRen.Views
             // The page refreshes every time stock finishes loading, including loads started
             // elsewhere.
             AppManager.Stock.Loaded += Stock_Loaded1;
+            AppManager.Articoli.Loaded += Stock_Loaded1;
 
         }
 
@@ -251,7 +252,8 @@ namespace DraveRen.Views
                 Pezzi = righe.Where(o => o.Posizione == PosizioneMagazzino).Sum(o => o.Pezzi),
                 Prezzo = articolo.Prezzo,
                 Scaffale = articolo.Scaffale,
-                ScaffaleUsato = articolo.ScaffaleUsato,
+                ScaffaleUsato = righe.Select(o => o.ScaffaleUsato).FirstOrDefault(o => !string.IsNullOrEmpty(o)) ?? articolo.ScaffaleUsato,
+                ScaffaleEsterni = righe.Select(o => o.ScaffaleEsterni).FirstOrDefault(o => !string.IsNullOrEmpty(o)),
                 Scorta = articolo.Scorta,
                 Usato = righe.Where(o => o.Posizione == PosizioneUsato).Sum(o => o.Pezzi),
                 Nuovo = false,

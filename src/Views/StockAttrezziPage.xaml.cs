@@ -182,7 +182,7 @@ namespace DraveRen.Views
 
                         var bolletta = new Spostamento()
                         {
-                            Da = AppManager.CurrentDipendente,
+                            Da = AppManager.Dipendenti.Items.FirstOrDefault(o => o.Id == magazzino),
                             Verso = new Cliente(){Id = "37a4555f-b60c-458e-8910-d14dc9b7b6ed", Nome="Magazzino"},
                             Data = DateTime.Now,
                             EseguitoDa = AppManager.Operatore
@@ -227,15 +227,15 @@ namespace DraveRen.Views
                     _bolla = new Spostamento()
                     {
                         Id=Guid.NewGuid().ToString(),
-                        Da = AppManager.CurrentDipendente,
+                        Da = AppManager.Dipendenti.Items.FirstOrDefault(o => o.Id == magazzino),
                         Data = DateTime.Now,
                         EseguitoDa = AppManager.Operatore
 
                     };
                     _bolla.Stocks.Add(sposta);
 
-                    // The current employee is excluded so a transfer cannot target its own source.
-                    SelectionDipendentePage.Escludi = AppManager.CurrentDipendente;
+                    // The shown technician is excluded so a transfer cannot target its own source.
+                    SelectionDipendentePage.Escludi = _bolla.Da;
 
                     await Shell.Current.GoToAsync(nameof(SelectionDipendentePage));
 

@@ -56,6 +56,7 @@ namespace DraveRen.Tests
                 AppManager.IsAdmin = false;
                 typeof(AppManager).GetProperty("CurrentDipendente").SetValue(null, null);
                 typeof(HomeTabbedPage).GetField("first_time", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, true);
+                typeof(AppManager).GetField("dataStore", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new UniversalDataStore<Models.Item>());
                 lock (Dialogs.Shown) Dialogs.Shown.Clear();
                 Dialogs.Answers.Clear();
                 return true;
