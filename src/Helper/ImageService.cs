@@ -1,10 +1,15 @@
-// PLACEHOLDER: replaced by the real class.
+using System.Net.Http;
 using System.Threading.Tasks;
 
 namespace DraveRen.Helper
 {
     public static class ImageService
     {
-        public static Task<byte[]> DownloadImage(string url) => Task.FromResult(new byte[0]);
+        static readonly HttpClient client = new HttpClient();
+
+        /// <summary>
+        /// The bytes at url, read over HTTP(S).
+        /// </summary>
+        public static Task<byte[]> DownloadImage(string url) => client.GetByteArrayAsync(url);
     }
 }

@@ -221,7 +221,7 @@ namespace DraveRen.Services
             }
             string path = Path.GetTempFileName();
 
-            FtpWebRequest wc = (FtpWebRequest)WebRequest.Create("ftp://media.example/web/scan_2584altd88/" + file.FileName);
+            FtpWebRequest wc = (FtpWebRequest)WebRequest.Create("ftp://" + MediaHost(0) + "/web/scan_2584altd88/" + file.FileName);
             wc.Method = "STOR";
             wc.UsePassive = true;
             wc.EnableSsl = true;
@@ -235,7 +235,7 @@ namespace DraveRen.Services
                 }
             }
             
-            var url = new Uri("https://media.example/scan_2584altd88/" + file.FileName);
+            var url = new Uri("https://" + MediaHost(1) + "/scan_2584altd88/" + file.FileName);
             Hashtable specialFields = new Hashtable();
             specialFields.Add("Manutenzione", id);
             await dataStore.AddItemAsync(new Item()
@@ -244,6 +244,15 @@ namespace DraveRen.Services
                 Nome = id,
                 Descrizione = url.ToString()
             }, specialFields);
+        }
+
+        /// <summary>
+        /// The media server's FTP (0) or HTTPS (1) host: DRAVEREN_MEDIA = "ftphost[:port] [httpshost[:port]]", else media.example.
+        /// </summary>
+        static string MediaHost(int i)
+        {
+            var h = (Environment.GetEnvironmentVariable("DRAVEREN_MEDIA") ?? "media.example").Split(' ');
+            return h[Math.Min(i, h.Length - 1)];
         }
 
         internal static async Task DeleteMediaRicambi(string id, string img)

@@ -62,7 +62,20 @@ namespace DraveRen.Platform
                 return new MemoryStream(await client.GetByteArrayAsync(uri, cancellationToken));
         }
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+        // UriImageSource's static constructor opens its cache here; a folder under the temp directory.
+        public IIsolatedStorageFile GetUserStoreForApplication() => new FolderStore();
+
+        class FolderStore : IIsolatedStorageFile
+        {
+            static readonly string root = Path.Combine(Path.GetTempPath(), "draveren-store");
+            static string P(string path) => Path.Combine(root, path);
+            public Task CreateDirectoryAsync(string path) { Directory.CreateDirectory(P(path)); return Task.CompletedTask; }
+            public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(P(path)));
+            public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(P(path)));
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult((DateTimeOffset)File.GetLastWriteTime(P(path)));
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(P(path), mode, access, share));
+        }
 
         public void OpenUriAction(Uri uri) => Xamarin.Essentials.Browser.Opened.Enqueue(uri.ToString());
 

@@ -20,10 +20,10 @@ namespace DraveRen.Platform
         public Screen(MainLoop loop) => this.loop = loop;
 
         /// <summary>The page on screen; for a TabbedPage, the selected tab.</summary>
-        public Page Shown => loop.Invoke(() => shownTab ?? shown);
+        public Page Shown => loop.Invoke(() => { Refresh(); return shownTab ?? shown; });
 
         /// <summary>The page on screen, the TabbedPage itself where there are tabs.</summary>
-        public Page Top => loop.Invoke(() => shown);
+        public Page Top => loop.Invoke(() => { Refresh(); return shown; });
 
         Timer frames;
 

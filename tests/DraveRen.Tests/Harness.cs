@@ -62,6 +62,8 @@ namespace DraveRen.Tests
                 return true;
             });
             app = (App)Phone.Load(() => new App());
+            // With a remembered login, Home logs the user in as it appears.
+            if (login != null) Ui.WaitFor(() => AppManager.CurrentDipendente != null);
             return app;
         }
 

@@ -34,9 +34,10 @@ namespace DraveRen.Tests
         {
             Seed();
             Harness.Start(login, login == "admin" ? Harness.AdminPassword : "pw", platform, keepData: true);
-            // Home checks a technician's login before the staff has loaded and shows LoginPage; back to Home once loaded.
-            Harness.Ui.WaitFor(() => AppManager.Dipendenti.IsLoaded);
-            Harness.GoTo("//HomeTabbedPage");
+            // Home's tabs load the stock; a load still running when the test edits would bring back old rows.
+            Harness.Ui.WaitFor(() => AppManager.Stock.IsLoaded);
+            System.Threading.Thread.Sleep(1000);
+            Harness.Ui.WaitFor(() => !AppManager.Stock.IsBusy);
             Harness.GoTo("//MagazziniPage");
             var mp = Harness.Shown<MagazziniPage>();
             var riep = Harness.Ui.Invoke(() => mp.Children[0]);
