@@ -14,6 +14,8 @@ if [ ! -x /usr/sbin/mariadbd ]; then
   export DEBIAN_FRONTEND=noninteractive
   apt-get update -q
   apt-get install -y -q mariadb-server >/dev/null
+  # The package may start Debian's own server on the same port: this script runs its own.
+  service mariadb stop >/dev/null 2>&1 || true
 fi
 
 if ! mariadb-admin --socket="$SOCK" -uroot ping >/dev/null 2>&1; then
@@ -27,6 +29,7 @@ if ! mariadb-admin --socket="$SOCK" -uroot ping >/dev/null 2>&1; then
     mariadb-admin --socket="$SOCK" -uroot ping >/dev/null 2>&1 && break
     sleep 1
   done
+  mariadb-admin --socket="$SOCK" -uroot ping >/dev/null 2>&1 || { tail -20 "$DATA/error.log"; exit 1; }
 fi
 
 mariadb --socket="$SOCK" -uroot <<SQL
