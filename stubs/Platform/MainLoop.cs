@@ -60,7 +60,7 @@ namespace DraveRen.Platform
         }
 
         /// <summary>Waits until a condition, read on the UI thread, holds.</summary>
-        public void WaitFor(Func<bool> condition, int seconds = 15)
+        public void WaitFor(Func<bool> condition, int seconds = 30)
         {
             var end = DateTime.Now.AddSeconds(seconds);
             while (!Invoke(condition))

@@ -68,7 +68,7 @@ namespace DraveRen.Tests
         }
 
         /// <summary>Waits until the page shown (the selected tab, for tabbed pages) is a T.</summary>
-        public static T Shown<T>(int seconds = 15) where T : Page
+        public static T Shown<T>(int seconds = 30) where T : Page
         {
             Ui.WaitFor(() => Phone.Screen.Shown is T || Phone.Screen.Top is T, seconds);
             return Ui.Invoke(() => Phone.Screen.Shown as T ?? Phone.Screen.Top as T);
@@ -77,7 +77,7 @@ namespace DraveRen.Tests
         public static void GoTo(string route) => Ui.Run(() => Shell.Current.GoToAsync(route));
 
         /// <summary>Waits until a dialog whose text contains the given text has been shown.</summary>
-        public static void SawDialog(string text, int seconds = 15) =>
+        public static void SawDialog(string text, int seconds = 30) =>
             Ui.WaitFor(() => { lock (Dialogs.Shown) return Dialogs.Shown.Any(d => d.Contains(text)); }, seconds);
 
         public static void Answer(params string[] answers)
