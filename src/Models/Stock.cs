@@ -83,6 +83,12 @@ namespace DraveRen.Models
             Url3 = Copia(u3);
         }
 
+        // Copia della riga (ad es. la riga di una bolla che diventa giacenza della destinazione)
+        public Stock Copia()
+        {
+            return (Stock)MemberwiseClone();
+        }
+
         static UrlLink Copia(UrlLink u)
         {
             return new UrlLink { Nome = u?.Nome, Url = u?.Url };

@@ -302,6 +302,10 @@ namespace DraveRen.Services
             var listaItems = await store.GetItemsAsync();
             if (listaItems.Count() == 0) return false;
             var ute = listaItems[0];
+            if (CheckUser(ute)) return true;
+            // A technician is checked against Dipendenti, which Init loads in the background; an
+            // admin's check needs no staff list.
+            while (!Dipendenti.IsLoaded) await Task.Delay(100);
             return CheckUser(ute);
         }
 

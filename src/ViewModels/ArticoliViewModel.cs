@@ -26,7 +26,7 @@ namespace DraveRen.ViewModels
             _initTask = _dataStore.InitAsync("articoli", _info);
         }
 
-        protected override Task ExecuteLoadItemsCommand()
+        protected internal override Task ExecuteLoadItemsCommand()
         {
             return base.ExecuteLoadItemsCommand();
         }

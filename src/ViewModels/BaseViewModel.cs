@@ -51,7 +51,7 @@ namespace DraveRen.ViewModels
             Loaded?.Invoke(this, new EventArgs());
         }
 
-        protected virtual async Task ExecuteLoadItemsCommand()
+        protected internal virtual async Task ExecuteLoadItemsCommand()
         {
             // Waits for any initialisation a subclass stored in _initTask; null means none.
             if (_initTask != null)

@@ -103,12 +103,13 @@ namespace DraveRen.ViewModels
                     }
                     else
                     {
-                        // With no matching row at the destination, the slip line itself is stored
-                        // as a new stock row placed at the destination.
-                        stock.Nuovo = false;
-                        stock.Posizione = Item.Verso.Id;
-                        stock.UltimoSpostamento = DateTime.Now;
-                        await AppManager.Stock.OperationAdd(stock);
+                        // With no matching row at the destination, a copy of the slip line is
+                        // stored as a new stock row placed at the destination.
+                        Stock riga = stock.Copia();
+                        riga.Nuovo = false;
+                        riga.Posizione = Item.Verso.Id;
+                        riga.UltimoSpostamento = DateTime.Now;
+                        await AppManager.Stock.OperationAdd(riga);
                     }
                 }
             }

@@ -31,9 +31,7 @@ namespace DraveRen.ViewModels
             Hashtable field = base.FillFields(item, info);
             field.Add("Targa", item.TargaMezzo);
             field.Add("Nome", item.Nome);
-            // The Cognome column is filled from Nome, so the stored surname always equals the
-            // first name.
-            field.Add("Cognome", item.Nome);
+            field.Add("Cognome", item.Cognome);
             field.Add("Descrizione", item.Descrizione);
             return field;
         }

@@ -11,9 +11,7 @@ namespace DraveRen.ViewModels
     {
         public FornitoriViewModel()
         {
-            // The title repeats the employees archive text although this view model handles
-            // suppliers.
-            Title = "Archivio Dipendenti";
+            Title = "Archivio Fornitori";
             _info = new List<PersistFieldInfo>() {
                 new PersistFieldInfo() {Name="Nome",Tipo= typeof(string)}
             };

@@ -156,7 +156,7 @@ namespace DraveRen.ViewModels
             Title = "Anagrafiche";            
         }
 
-        protected override async Task ExecuteLoadItemsCommand()
+        protected internal override async Task ExecuteLoadItemsCommand()
         {
             IsBusy = true;
 
@@ -225,20 +225,19 @@ namespace DraveRen.ViewModels
             }
             else if (item.Id == "import_art")
             {
-                // The loads are started without waiting, so the lookups below may run against
-                // lists that are still empty and create duplicate items.
+                // The loads are awaited, so the lookups below run against the loaded lists.
                 if (AppManager.Articoli.Items.Count == 0)
                 {
-                    AppManager.Articoli.LoadItemsCommand.Execute(null);
+                    await AppManager.Articoli.ExecuteLoadItemsCommand();
                 }
 
                 if (AppManager.Fornitori.Items.Count == 0)
                 {
-                    AppManager.Fornitori.LoadItemsCommand.Execute(null);
+                    await AppManager.Fornitori.ExecuteLoadItemsCommand();
                 }
                 if (AppManager.Stock.Items.Count == 0)
                 {
-                    AppManager.Stock.LoadItemsCommand.Execute(null);
+                    await AppManager.Stock.ExecuteLoadItemsCommand();
                 }
 
                 var file = await FilePicker.PickAsync(new PickOptions
@@ -371,17 +370,17 @@ namespace DraveRen.ViewModels
                 // Carica i dati esistenti se necessario
                 if (AppManager.Articoli.Items.Count == 0)
                 {
-                    AppManager.Articoli.LoadItemsCommand.Execute(null);
+                    await AppManager.Articoli.ExecuteLoadItemsCommand();
                 }
 
                 if (AppManager.Fornitori.Items.Count == 0)
                 {
-                    AppManager.Fornitori.LoadItemsCommand.Execute(null);
+                    await AppManager.Fornitori.ExecuteLoadItemsCommand();
                 }
 
                 if (AppManager.Stock.Items.Count == 0)
                 {
-                    AppManager.Stock.LoadItemsCommand.Execute(null);
+                    await AppManager.Stock.ExecuteLoadItemsCommand();
                 }
 
                 var file = await FilePicker.PickAsync(new PickOptions

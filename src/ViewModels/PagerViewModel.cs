@@ -95,7 +95,7 @@ namespace DraveRen.ViewModels
             }
         }
 
-        protected override async Task ExecuteLoadItemsCommand()
+        protected internal override async Task ExecuteLoadItemsCommand()
         {
             // Table setup must finish before reading, or the query may run against a store that is
             // not initialised.

@@ -116,12 +116,13 @@ namespace DraveRen.ViewModels
                 }
                 else
                 {
-                    // With no destination row, the moved stock object itself is repositioned at
-                    // Verso and added as a new row.
-                    stock.Nuovo = false;
-                    stock.Posizione = Item.Verso.Id;
-                    stock.UltimoSpostamento = System.DateTime.Now;
-                    await AppManager.StockAttrezzi.OperationAdd(stock);
+                    // With no destination row, a copy of the moved line is placed at Verso and
+                    // added as a new row; the move keeps its own line.
+                    Stock riga = stock.Copia();
+                    riga.Nuovo = false;
+                    riga.Posizione = Item.Verso.Id;
+                    riga.UltimoSpostamento = System.DateTime.Now;
+                    await AppManager.StockAttrezzi.OperationAdd(riga);
                 }
             }
         }

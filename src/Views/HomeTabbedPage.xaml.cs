@@ -41,8 +41,7 @@ namespace DraveRen.Views {
 
         protected async override void OnAppearing() {
             base.OnAppearing();
-            // A remembered technician is checked against Dipendenti, which Init loads in the background.
-            while (!AppManager.Dipendenti.IsLoaded) await System.Threading.Tasks.Task.Delay(100);
+            
             if (!await AppManager.IsLogged()) {
                 await Shell.Current.GoToAsync("//LoginPage");
                 return;

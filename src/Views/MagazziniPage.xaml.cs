@@ -112,7 +112,7 @@ namespace DraveRen.Views
         private async void ToolbarItem_Clicked(object sender, EventArgs e)
         {
             // Tabs are told apart by their Title, so renaming a tab title changes which branch
-            // these checks take.
+            // these checks take; Stampa and Esporta tell the stock tab by its page type.
             var gino = CurrentPage;
             if (sender == nuovo)
             {
@@ -149,7 +149,7 @@ namespace DraveRen.Views
             }
             if (sender == print)
             {
-                if (gino.Title == "Esterni")
+                if (gino is StockPage)
                 {
                     if (esterni != null)
                          esterni.Stampa();
@@ -170,9 +170,9 @@ namespace DraveRen.Views
             if (sender == esporta)
             {
 
-                // On a tab other than "Esterni", export is forwarded only to the desktop summary
-                // page; on Android nothing happens.
-                if (gino.Title == "Esterni")
+                // On a tab other than the stock one, export is forwarded only to the desktop
+                // summary page; on Android nothing happens.
+                if (gino is StockPage)
                 {
                     if (esterni != null)
                         esterni.EsportaCSV();

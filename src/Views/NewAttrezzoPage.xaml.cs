@@ -38,9 +38,11 @@ namespace DraveRen.Views
 
             if (!AppManager.StockAttrezzi.IsLoaded)
             {
-                // The handler fills the quantity field once the stock list has loaded; if it is
-                // already loaded, it runs at once instead.
-                AppManager.StockAttrezzi.Loaded += this.Stock_Loaded;
+                // The handler fills the quantity field of a tool opened for editing once the stock
+                // list has loaded; if it is already loaded, it runs at once instead. A new tool's
+                // field keeps what the user types.
+                if (!Item.Nuovo)
+                    AppManager.StockAttrezzi.Loaded += this.Stock_Loaded;
                 AppManager.StockAttrezzi.LoadItemsCommand.Execute(null);
             }
             else

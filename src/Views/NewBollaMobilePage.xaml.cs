@@ -203,7 +203,6 @@ namespace DraveRen.Views
             {
                 if (flagstop) return;
                 Dipendente mag = da_picker.SelectedItem as Dipendente;
-                // When the code is empty, appoggio is cleared but the label keeps its last text.
                 if (!string.IsNullOrEmpty(testo))
                 {
                     var db = AppManager.Stock.GetMagazzino(mag.Id);
@@ -222,6 +221,7 @@ namespace DraveRen.Views
                 else
                 {
                     appoggio = null;
+                    appoggio_lab.Text = "...";
                 }
                 // Raising this notifies bindings on Item after the lookup.
                 OnPropertyChanged(nameof(Item));

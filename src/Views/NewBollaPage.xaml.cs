@@ -224,9 +224,8 @@ namespace DraveRen.Views
                 }
                 else
                 {                 
-                    // With an empty code the description label keeps its last text, though
-                    // appoggio is cleared.
                     appoggio = null;
+                    appoggio_lab.Text = "...";
                 }
                 this.OnPropertyChanged(nameof(Item));
             }

@@ -173,7 +173,8 @@ namespace DraveRen.Views
             }
 
             viewModel.SyncPage();
-            if (sb.Length > 0)
+            // Until the tools list has loaded every code would be missing; Attrezzi.Loaded rebuilds.
+            if (sb.Length > 0 && AppManager.Attrezzi.IsLoaded)
                 await DisplayAlert("Attrezzi non trovati", sb.ToString(), "OK");
         }
 

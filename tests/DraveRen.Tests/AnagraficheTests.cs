@@ -19,9 +19,9 @@ namespace DraveRen.Tests
         const string Mag = AppManager.GUI_MAGAZZINO;
 
         // Admin: remembered login on a fresh start; technician "mario": typed on the login page.
-        static ItemsViewModel Menu(bool admin = true)
+        static ItemsViewModel Menu(bool admin = true, bool keepData = false)
         {
-            Harness.Start(admin ? "admin" : null, admin ? Harness.AdminPassword : null, keepData: !admin);
+            Harness.Start(admin ? "admin" : null, admin ? Harness.AdminPassword : null, keepData: keepData || !admin);
             Harness.Ui.WaitFor(() => AppManager.Fornitori.IsLoaded && AppManager.Dipendenti.IsLoaded && AppManager.Mezzi.IsLoaded);
             if (!admin)
             {
@@ -226,7 +226,7 @@ namespace DraveRen.Tests
         {
             Open(Menu(), "anag_forni");
             var list = Harness.Shown<FornitoriPage>();
-            Assert.Equal("Fornitori", Harness.Ui.Invoke(() => list.Title));
+            Assert.Equal("Archivio Fornitori", Harness.Ui.Invoke(() => list.Title));
             Tool(list, " Nuovo");
             var form = Harness.Shown<NewFornitorePage>();
             Tool(form, " Salva");
@@ -263,6 +263,19 @@ namespace DraveRen.Tests
             Assert.Empty(Harness.Query("SELECT Id FROM articoli WHERE Codice='Z1'"));
             Assert.Equal(new[] { "K1 2", "N1 4" }, Rows($"SELECT Json FROM magazzino WHERE Json LIKE '%{Mag}%'")
                 .Select(r => r["Codice"] + " " + r["Quanto"]).OrderBy(s => s));
+        }
+
+        [Fact]
+        public void AnImportOnAFreshStartUpdatesAKnownArticleInPlace()
+        {
+            Menu();
+            Add(AppManager.Fornitori, new Fornitore { Id = "F1", Nome = "Acme" });
+            Add(AppManager.Articoli, Art("K1", "Vecchia"));
+            var vm = Menu(keepData: true);
+            Csv("articoli.csv", "Codice;Descrizione;Quanto\nK1;Nuova;2\n");
+            Open(vm, "import_art");
+            Harness.SawDialog("Importazione completata");
+            Assert.Equal("Nuova", (string)Rows("SELECT Json FROM articoli WHERE Codice='K1'").Single()["Descrizione"]);
         }
 
         [Fact]

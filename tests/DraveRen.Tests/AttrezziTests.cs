@@ -75,6 +75,37 @@ namespace DraveRen.Tests
         }
 
         [Fact]
+        public void TheSummaryChecksTheStockAgainstTheLoadedTools()
+        {
+            Open("admin");
+            Harness.Start("admin", Harness.AdminPassword, keepData: true);
+            using (Harness.Lock("attrezzi"))
+            {
+                Harness.GoTo("//MagazzinoAttrezziPage");
+                Harness.Shown<MagazzinoAttrezziPage>();
+                Harness.Ui.WaitFor(() => AppManager.StockAttrezzi.IsLoaded);
+            }
+            Summary(Harness.Shown<MagazzinoAttrezziPage>());
+            lock (Platform.Dialogs.Shown) Assert.DoesNotContain(Platform.Dialogs.Shown, d => d.Contains("Attrezzi non trovati"));
+        }
+
+        [Fact]
+        public void AMoveKeepsItsLinesWhenALaterMoveAddsToTheRowItMade()
+        {
+            var page = Open("admin");
+            Harness.Ui.Run(() => AppManager.Dipendenti.OperationAdd(new Dipendente { Id = "t3", Nome = "Anna", Utente = "anna", Password = "pw" }));
+            var (riep, list, row, vm) = Summary(page);
+            foreach (var (quanto, totale) in new[] { ("2", 2), ("1", 3) })
+            {
+                Harness.Answer(quanto);
+                Harness.Click(Harness.All<Button>(Cell(list)).First());
+                Pick(AppManager.Dipendenti.Items.First(d => d.Id == "t3"));
+                Harness.Ui.WaitFor(() => Qty("t3") == totale);
+            }
+            Assert.Equal(new[] { 1, 2 }, Harness.Ui.Invoke(() => AppManager.Spostamenti.Items.Select(m => m.Stocks.Single().Quanto).OrderBy(q => q).ToArray()));
+        }
+
+        [Fact]
         public void TechnicianSummaryTakesToolsAndGivesThemBack()
         {
             var (riep, list, row, vm) = Summary(Open("mario", "Android"));

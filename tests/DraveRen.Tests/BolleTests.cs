@@ -100,6 +100,21 @@ namespace DraveRen.Tests
         }
 
         [Fact]
+        public void ATechniciansStampaAndEsportaActOnTheirOwnStock()
+        {
+            Dati();
+            Harness.Start("mario", "pw", keepData: true);
+            var (mp, page) = Tab<StockPage>(go: false);
+            Harness.Ui.WaitFor(() => Righe(page).Count == 1);
+            int printed = Forms9Patch.PrintService.Printed.Count;
+            Harness.Tap(Harness.Ui.Invoke(() => mp.ToolbarItems.First(t => t.Text.Contains("Stampa"))));
+            Harness.Ui.WaitFor(() => Forms9Patch.PrintService.Printed.Count > printed);
+            Assert.Contains("Mario Rossi", File.ReadAllText(Forms9Patch.PrintService.Printed.Last()));
+            Harness.Tap(Harness.Ui.Invoke(() => mp.ToolbarItems.First(t => t.Text.Contains("Esporta"))));
+            Harness.Ui.WaitFor(() => File.Exists(Path.Combine(Harness.Out, "Magazzino Mario Rossi.csv")));
+        }
+
+        [Fact]
         public void StampaAndEsportaOnEsterniProduceFiles()
         {
             Dati();

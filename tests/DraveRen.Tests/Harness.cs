@@ -118,6 +118,15 @@ namespace DraveRen.Tests
             }
         }
 
+        /// <summary>Holds a write lock on a table, so the app's reads of it wait until this is disposed.</summary>
+        public static IDisposable Lock(string table)
+        {
+            var connection = new MySqlConnection(Environment.GetEnvironmentVariable("DRAVEREN_DB") + ";Pooling=false");
+            connection.Open();
+            new MySqlCommand("LOCK TABLES `" + table + "` WRITE", connection).ExecuteNonQuery();
+            return connection;
+        }
+
         static void EmptyDatabase()
         {
             var builder = new MySqlConnectionStringBuilder(Environment.GetEnvironmentVariable("DRAVEREN_DB"));

@@ -103,6 +103,19 @@ namespace DraveRen.Tests
         }
 
         [Fact]
+        public void ARememberedAdminMayDeleteRequestsBeforeTheStaffListLoads()
+        {
+            Harness.Start(login: "admin", password: Harness.AdminPassword);
+            Harness.Ui.WaitFor(() => AppManager.Dipendenti.IsLoaded);
+            using (Harness.Lock("dipendenti"))
+            {
+                Harness.Start(login: "admin", password: Harness.AdminPassword, keepData: true);
+                var about = Harness.Shown<AboutPage>();
+                Assert.True(Requests<AlertPage>(Harness.Ui.Invoke(() => (HomeTabbedPage)about.Parent)).IsAdmin);
+            }
+        }
+
+        [Fact]
         public void OnAndroidTheAdminDeletesARequestAfterConfirmation()
         {
             var alert = Requests<AlertMobilePage>(HomeOn("Android", Saved()));
