@@ -41,6 +41,10 @@ namespace DraveRen.Tests
             return true;
         });
 
+        // The form's first (empty) media list has come, as a user waits for it before attaching.
+        static void MediaShown(Page form) => Harness.Ui.WaitFor(() =>
+            form.GetType().GetField("images", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form) != null);
+
         static List<View> Media(Page form) => Harness.Ui.Invoke(() => form.FindByName<FlexLayout>("flexLayout").Children.ToList());
 
         [Fact]
@@ -104,7 +108,7 @@ namespace DraveRen.Tests
             Harness.GoTo("//ManutenzioniPage");
             Harness.Tap(Harness.Shown<ManutenzioniPage>().ToolbarItems[0]);
             var form = Harness.Shown<NewManutenzionePage>();
-            System.Threading.Thread.Sleep(1000); // the form's first (empty) media list has come, as for a user
+            MediaShown(form);
             var dir = Directory.CreateTempSubdirectory().FullName;
             File.WriteAllBytes(Path.Combine(dir, "foto.png"), new byte[] { 137, 80, 78, 71, 1, 2, 3 });
             File.WriteAllText(Path.Combine(dir, "fattura.pdf"), "%PDF-1.4 fattura");
@@ -146,6 +150,7 @@ namespace DraveRen.Tests
             var pdf = Path.Combine(Directory.CreateTempSubdirectory().FullName, "offerta.pdf");
             File.WriteAllText(pdf, "%PDF-1.4 offerta");
             FilePicker.Queued.Enqueue(pdf);
+            MediaShown(form);
             Harness.Tap(form.ToolbarItems[2]);
             Harness.Ui.WaitFor(() => Media(form).Count == 1);
             Assert.True(File.Exists(Path.Combine(media.Folder, "web/scan_2584altd88/offerta.pdf")));
