@@ -21,9 +21,9 @@ namespace DraveRen.Services
 	{
         public static TaskScheduler UiContext { get; internal set; }
         public static IAdapter PrimaryAdapter;
-        public const string API_User = "<API_USER>";
-        public const string API_Key = "<API_KEY>";
-        public const string API_Password = "<API_PASSWORD>";
+        public static readonly string API_User = Environment.GetEnvironmentVariable("DRAVEREN_API_USER") ?? "<API_USER>";
+        public static readonly string API_Key = Environment.GetEnvironmentVariable("DRAVEREN_API_KEY") ?? "<API_KEY>";
+        public static readonly string API_Password = Environment.GetEnvironmentVariable("DRAVEREN_API_PASSWORD") ?? "<API_PASSWORD>";
         public const uint API_Port = 53306;
         public const string API_Server = "dbserver.example";
         public static bool IsLoaded = false;
@@ -137,7 +137,7 @@ namespace DraveRen.Services
             {
                 if (cp.Content is Grid grid)
                 {
-                    if (grid.Children.Count == 2 && grid.Children.Contains(toast))
+                    if (grid.Children.Count == 2 && grid.Children[1] is ToastOverlay)
                         return;
                 }
             }
@@ -226,7 +226,8 @@ namespace DraveRen.Services
             wc.UsePassive = true;
             wc.EnableSsl = true;
 
-            wc.Credentials = new NetworkCredential("<FTP_USER>", "<FTP_PASSWORD>");
+            wc.Credentials = new NetworkCredential(Environment.GetEnvironmentVariable("DRAVEREN_FTP_USER") ?? "<FTP_USER>",
+                Environment.GetEnvironmentVariable("DRAVEREN_FTP_PASSWORD") ?? "<FTP_PASSWORD>");
             using (var stream = await file.OpenReadAsync())
             {
                 using (Stream ctStream = wc.GetRequestStream())
@@ -311,16 +312,21 @@ namespace DraveRen.Services
 
         private static DateTime data_precedente=DateTime.Now;
 
+        /// <summary>
+        /// The admins' password: the DRAVEREN_ADMIN_PASSWORD setting, else the built-in one.
+        /// </summary>
+        static string AdminPassword => Environment.GetEnvironmentVariable("DRAVEREN_ADMIN_PASSWORD") ?? "<ADMIN_PASSWORD>";
+
         private static bool CheckUser(UserDB ute)
         {
             Operatore = ute.Username;
-            if (ute.Username.Trim().ToLower() == "superadmin" && ute.Password.Trim() == "<ADMIN_PASSWORD>")
+            if (ute.Username.Trim().ToLower() == "superadmin" && ute.Password.Trim() == AdminPassword)
             {
                 IsAdmin = true;
                 CurrentDipendente = new Dipendente { Nome = "Super amministratore", Id = Guid.NewGuid().ToString(), Utente = "superadmin" };
                 return true;
             }
-            else if (ute.Username.Trim().ToLower() == "admin" && ute.Password == "<ADMIN_PASSWORD>")
+            else if (ute.Username.Trim().ToLower() == "admin" && ute.Password == AdminPassword)
             {
                 IsAdmin = true;
                 CurrentDipendente = new Dipendente { Nome = "Amministratore", Id = Guid.NewGuid().ToString(), Utente = "admin" };

@@ -23,7 +23,8 @@ namespace DraveRen.ViewModels
     {
         /// <summary>
         /// Builds a modal page with three column pickers and waits until Confirm or Cancel
-        /// completes the task; Cancel yields null, which the caller treats as an abort.
+        /// completes the task; Cancel, or closing the page otherwise, yields null, which the
+        /// caller treats as an abort.
         /// </summary>
         private async Task<ColumnMapping> ShowColumnMappingDialog(string[] headers)
         {
@@ -80,7 +81,7 @@ namespace DraveRen.ViewModels
                         PrezzoIndex = prezzoPicker.SelectedIndex
                     };
                     App.Current.MainPage.Navigation.PopModalAsync();
-                    tcs.SetResult(result);
+                    tcs.TrySetResult(result);
                 }
                 else
                 {
@@ -91,8 +92,9 @@ namespace DraveRen.ViewModels
             cancelBtn.Clicked += (s, e) =>
             {
                 App.Current.MainPage.Navigation.PopModalAsync();
-                tcs.SetResult(null);
+                tcs.TrySetResult(null);
             };
+            mappingPage.Disappearing += (s, e) => tcs.TrySetResult(result);
 
             // Mostra pagina
             await App.Current.MainPage.Navigation.PushModalAsync(mappingPage);
@@ -250,110 +252,121 @@ namespace DraveRen.ViewModels
                 if (file == null) return;
                 IsBusy = true;
                 List<Articolo> NewArticoli = new List<Articolo>();
-                var stream = await file.OpenReadAsync();
-                using (var reader = new StreamReader(stream))
+                try
                 {
-                    if (reader != null)
+                    var stream = await file.OpenReadAsync();
+                    using (var reader = new StreamReader(stream, Encoding.GetEncoding(1252)))
                     {
-                        var config = new CsvConfiguration(System.Globalization.CultureInfo.CurrentUICulture)
+                        if (reader != null)
                         {
-                            MissingFieldFound = null,
-                            Delimiter = ";", // Set the CSV delimiter
-                            Encoding = Encoding.GetEncoding(1252)
-                        };
-                        int fatti = 0;
-                        using (var csvReader = new CsvHelper.CsvReader(reader, config))
-                        {
-                            // Registra la mappa personalizzata
-                            csvReader.Context.RegisterClassMap<FooMap>();
-
-                            var artis = csvReader.GetRecords<Articolo>();
-                            int forni = 0;
-                            foreach (var articolo in artis)
+                            var config = new CsvConfiguration(System.Globalization.CultureInfo.CurrentUICulture)
                             {
-                                fatti++;
-                                Debug.WriteLine(fatti);
-                                // Rows with a zero quantity are skipped entirely, so they neither
-                                // create nor update an item.
-                                if (articolo.Quanto == 0) continue;
-                                articolo.Codice = articolo.Codice.Trim();
-                                Articolo pippo = AppManager.Articoli.Items.FirstOrDefault(o => o.Codice == articolo.Codice);
-                                if (pippo == null)
-                                {
-                                    articolo.Id = Guid.NewGuid().ToString();
-                                    pippo = articolo;
-                                    // New items always take the supplier at index 0, since forni
-                                    // is never changed; this throws if the supplier list is empty.
-                                    pippo.Idfornitore = AppManager.Fornitori.Items[forni].Id;
-                                    pippo.Fornitore = AppManager.Fornitori.Items[forni].Nome;
-                                    pippo.CodiceCorrelato = pippo.Codice;
-                                    await AppManager.Articoli.OperationAdd(pippo);
-                                }
-                                else
-                                {
-                                    if (!string.IsNullOrEmpty(articolo.Descrizione)) pippo.Descrizione = articolo.Descrizione;
+                                MissingFieldFound = null,
+                                Delimiter = ";", // Set the CSV delimiter
+                                Encoding = Encoding.GetEncoding(1252)
+                            };
+                            int fatti = 0;
+                            using (var csvReader = new CsvHelper.CsvReader(reader, config))
+                            {
+                                // Registra la mappa personalizzata
+                                csvReader.Context.RegisterClassMap<FooMap>();
 
-                                    if (!string.IsNullOrEmpty(articolo.Ean)) pippo.Ean = articolo.Ean;
-                                    if (!string.IsNullOrEmpty(articolo.Note)) pippo.Note = articolo.Note;
-                                    if (!string.IsNullOrEmpty(articolo.Scaffale)) pippo.Scaffale = articolo.Scaffale;
-                                    if (!string.IsNullOrEmpty(articolo.ScaffaleUsato)) pippo.ScaffaleUsato = articolo.ScaffaleUsato;
-                                    if (articolo.Prezzo > 0.0m) pippo.Prezzo = articolo.Prezzo;
-                                    // Stock level and quantity are always overwritten from the
-                                    // file, even when zero, unlike the text fields and price,
-                                    // which are only replaced when the file gives a value.
-                                    pippo.Scorta = articolo.Scorta;
-                                    pippo.Quanto = articolo.Quanto;
-                                    articolo.Id = pippo.Id;
-                                    await AppManager.Articoli.OperationEdit(pippo);
-                                }
-
-
-                                if (pippo.Quanto > 0)
+                                var artis = csvReader.GetRecords<Articolo>();
+                                int forni = 0;
+                                foreach (var articolo in artis)
                                 {
-                                    //cerchiamo nello store addetto
-                                    var stock = AppManager.Stock.Items.FirstOrDefault(o => o.Codice == pippo.Codice && o.Posizione == "37a4555f-b60c-458e-8910-d14dc9b7b6ed");
-                                    // A stock entry is found by code plus this fixed position id;
-                                    // when none exists a new one is built with Nuovo set, which
-                                    // routes it to OperationAdd below.
-                                    if (stock == null) stock = new Stock
+                                    fatti++;
+                                    Debug.WriteLine(fatti);
+                                    // Rows with a zero quantity are skipped entirely, so they neither
+                                    // create nor update an item.
+                                    if (articolo.Quanto == 0) continue;
+                                    articolo.Codice = articolo.Codice.Trim();
+                                    Articolo pippo = AppManager.Articoli.Items.FirstOrDefault(o => o.Codice == articolo.Codice);
+                                    if (pippo == null)
                                     {
-                                        Codice = pippo.Codice,
-                                        CodiceCorrelato = pippo.CodiceCorrelato,
-                                        Nome = pippo.Nome,
-                                        Descrizione = pippo.Descrizione,
-                                        Ean = pippo.Ean,
-                                        Id = Guid.NewGuid().ToString(),
-                                        Note = pippo.Note,
-                                        Posizione = "37a4555f-b60c-458e-8910-d14dc9b7b6ed",
-                                        Quanto = pippo.Quanto,
-                                        Prezzo = pippo.Prezzo,
-                                        Scaffale = pippo.Scaffale,
-                                        ScaffaleUsato = pippo.ScaffaleUsato,
-                                        Scorta = pippo.Scorta,
-                                        Nuovo = true,
-                                        Idfornitore = pippo.Idfornitore,
-                                        Fornitore = pippo.Fornitore,
-                                        Alert_15 = pippo.Alert_15
-                                    };
-                                    if (stock.Nuovo)
-                                    {
-                                        // Nuovo is cleared before saving so the stored record is
-                                        // not marked as new.
-                                        stock.Nuovo = false;
-                                        await AppManager.Stock.OperationAdd(stock);
+                                        articolo.Id = Guid.NewGuid().ToString();
+                                        pippo = articolo;
+                                        // New items always take the supplier at index 0, since forni
+                                        // is never changed; with no suppliers they get none.
+                                        pippo.Idfornitore = AppManager.Fornitori.Items.ElementAtOrDefault(forni)?.Id;
+                                        pippo.Fornitore = AppManager.Fornitori.Items.ElementAtOrDefault(forni)?.Nome;
+                                        pippo.CodiceCorrelato = pippo.Codice;
+                                        await AppManager.Articoli.OperationAdd(pippo);
                                     }
                                     else
                                     {
-                                        stock.Quanto = pippo.Quanto;
-                                        await AppManager.Stock.OperationEdit(stock);
-                                    }
-                                }
+                                        if (!string.IsNullOrEmpty(articolo.Descrizione)) pippo.Descrizione = articolo.Descrizione;
 
+                                        if (!string.IsNullOrEmpty(articolo.Ean)) pippo.Ean = articolo.Ean;
+                                        if (!string.IsNullOrEmpty(articolo.Note)) pippo.Note = articolo.Note;
+                                        if (!string.IsNullOrEmpty(articolo.Scaffale)) pippo.Scaffale = articolo.Scaffale;
+                                        if (!string.IsNullOrEmpty(articolo.ScaffaleUsato)) pippo.ScaffaleUsato = articolo.ScaffaleUsato;
+                                        if (articolo.Prezzo > 0.0m) pippo.Prezzo = articolo.Prezzo;
+                                        // Stock level and quantity are always overwritten from the
+                                        // file, even when zero, unlike the text fields and price,
+                                        // which are only replaced when the file gives a value.
+                                        pippo.Scorta = articolo.Scorta;
+                                        pippo.Quanto = articolo.Quanto;
+                                        articolo.Id = pippo.Id;
+                                        await AppManager.Articoli.OperationEdit(pippo);
+                                    }
+
+
+                                    if (pippo.Quanto > 0)
+                                    {
+                                        //cerchiamo nello store addetto
+                                        var stock = AppManager.Stock.Items.FirstOrDefault(o => o.Codice == pippo.Codice && o.Posizione == "37a4555f-b60c-458e-8910-d14dc9b7b6ed");
+                                        // A stock entry is found by code plus this fixed position id;
+                                        // when none exists a new one is built with Nuovo set, which
+                                        // routes it to OperationAdd below.
+                                        if (stock == null) stock = new Stock
+                                        {
+                                            Codice = pippo.Codice,
+                                            CodiceCorrelato = pippo.CodiceCorrelato,
+                                            Nome = pippo.Nome,
+                                            Descrizione = pippo.Descrizione,
+                                            Ean = pippo.Ean,
+                                            Id = Guid.NewGuid().ToString(),
+                                            Note = pippo.Note,
+                                            Posizione = "37a4555f-b60c-458e-8910-d14dc9b7b6ed",
+                                            Quanto = pippo.Quanto,
+                                            Prezzo = pippo.Prezzo,
+                                            Scaffale = pippo.Scaffale,
+                                            ScaffaleUsato = pippo.ScaffaleUsato,
+                                            Scorta = pippo.Scorta,
+                                            Nuovo = true,
+                                            Idfornitore = pippo.Idfornitore,
+                                            Fornitore = pippo.Fornitore,
+                                            Alert_15 = pippo.Alert_15
+                                        };
+                                        if (stock.Nuovo)
+                                        {
+                                            // Nuovo is cleared before saving so the stored record is
+                                            // not marked as new.
+                                            stock.Nuovo = false;
+                                            await AppManager.Stock.OperationAdd(stock);
+                                        }
+                                        else
+                                        {
+                                            stock.Quanto = pippo.Quanto;
+                                            await AppManager.Stock.OperationEdit(stock);
+                                        }
+                                    }
+
+                                }
                             }
                         }
                     }
                 }
-
+                catch (Exception ex)
+                {
+                    await Shell.Current.DisplayAlert("Errore", ex.Message, "OK");
+                    return;
+                }
+                finally
+                {
+                    IsBusy = false;
+                }
                 IsBusy = false;
                 // NewArticoli is never filled in this method, so the completion alert is the
                 // branch that runs.
@@ -421,17 +434,20 @@ namespace DraveRen.ViewModels
                             if (string.IsNullOrWhiteSpace(line)) continue;
 
                             var values = line.Split(';');
+                            if (values.Length <= Math.Max(columnMapping.CodiceIndex, Math.Max(columnMapping.DescrizioneIndex, columnMapping.PrezzoIndex))) continue;
 
                             // Estrai i valori usando l'indice della colonna
                             var codice = values[columnMapping.CodiceIndex].Trim().Replace("  ", " ").Replace("\"", "");
                             var descrizione = values[columnMapping.DescrizioneIndex].Trim().Replace("\"", "");
-                            // Dots become commas before parsing, so "12.50" reads as 12,50; this
-                            // assumes a culture whose decimal separator is a comma, and rows whose
-                            // price still fails to parse are skipped without counting.
-                            var prezzoStr = values[columnMapping.PrezzoIndex].Trim().Replace("\"", "").Replace(".", ",");
+                            // With a comma the dots are thousands separators and are dropped ("1.234,50");
+                            // else dots become commas, so "12.50" reads as 12,50. The price is read with a
+                            // comma as decimal separator whatever the device's culture, and rows whose price
+                            // still fails to parse are skipped without counting.
+                            var prezzoStr = values[columnMapping.PrezzoIndex].Trim().Replace("\"", "");
+                            prezzoStr = prezzoStr.Contains(",") ? prezzoStr.Replace(".", "") : prezzoStr.Replace(".", ",");
 
                             // Converti il prezzo
-                            if (!decimal.TryParse(prezzoStr, out decimal prezzo)) continue;
+                            if (!decimal.TryParse(prezzoStr, NumberStyles.Number, new NumberFormatInfo { NumberDecimalSeparator = ",", NumberGroupSeparator = "." }, out decimal prezzo)) continue;
 
                             fatti++;
                             Debug.WriteLine(fatti);
@@ -479,6 +495,7 @@ namespace DraveRen.ViewModels
                 {
                     // Gestisci l'errore
                     await Shell.Current.DisplayAlert("Errore", ex.Message, "OK");
+                    return;
                 }
                 finally
                 {

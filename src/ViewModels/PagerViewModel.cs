@@ -38,14 +38,17 @@ namespace DraveRen.ViewModels
 
         /// <summary>
         /// Page is updated only when index falls in the current window, e.g. page 1 covers 50 to
-        /// 99, so index 73 goes to Page slot 23.
+        /// 99, so index 73 goes to Page slot 23; a full page then hands its last row to the next.
         /// </summary>
         public void InsertAll(V item, int index)
         {
             Items.Insert(index, item);
 
             if (index >= (this._current * perPage) && index < (1 + this._current) * perPage)
+            {
                 Page.Insert(index - _current * perPage,item);
+                if (Page.Count > perPage) Page.RemoveAt(perPage);
+            }
         }
 
         public void AddAll(V item)

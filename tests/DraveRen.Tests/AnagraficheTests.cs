@@ -53,7 +53,7 @@ namespace DraveRen.Tests
         static void Csv(string name, string text)
         {
             Directory.CreateDirectory(Harness.Out);
-            File.WriteAllText(Path.Combine(Harness.Out, name), text);
+            File.WriteAllBytes(Path.Combine(Harness.Out, name), System.Text.Encoding.GetEncoding(1252).GetBytes(text));
             FilePicker.Queued.Enqueue(Path.Combine(Harness.Out, name));
         }
 
@@ -279,16 +279,31 @@ namespace DraveRen.Tests
         }
 
         [Fact]
+        public void AnImportReadsAccentsNeedsNoSupplierAndReportsABadRow()
+        {
+            var vm = Menu();
+            Csv("articoli.csv", "Codice;Descrizione;Quanto\nN1;Perché;4\n");
+            Open(vm, "import_art");
+            Harness.SawDialog("Importazione completata");
+            var n1 = Rows("SELECT Json FROM articoli WHERE Codice='N1'").Single();
+            Assert.Equal(("Perché", null), ((string)n1["Descrizione"], (string)n1["Idfornitore"]));
+            Csv("rotto.csv", "Codice;Descrizione;Quanto\nN2;Vite;tre\n");
+            Open(vm, "import_art");
+            Harness.SawDialog("Errore");
+            Harness.Ui.WaitFor(() => !vm.IsBusy);
+        }
+
+        [Fact]
         public void ThePriceListUpdatesKnownArticlesAndTheirStock()
         {
             var culture = CultureInfo.DefaultThreadCurrentCulture;
-            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("it-IT");
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("en-US");
             try
             {
                 var vm = Menu();
-                Add(AppManager.Articoli, Art("K1", "")); Add(AppManager.Articoli, Art("K2"));
+                Add(AppManager.Articoli, Art("K1", "")); Add(AppManager.Articoli, Art("K2")); Add(AppManager.Articoli, Art("K3"));
                 Add(AppManager.Stock, new Stock { Id = Guid.NewGuid().ToString(), Codice = "K1", Posizione = Mag, Quanto = 1 });
-                Csv("listino.csv", "Cod;Desc;Prezzo\nK1;Bullone;12,50\nK2;Vite;abc\n");
+                Csv("listino.csv", "Cod;Desc;Prezzo\nK1;Bullone;12,50\nK2;Vite;abc\nK3;Vite;1.234,50\n");
                 Open(vm, "update_art");
                 Harness.Ui.WaitFor(() => Harness.All<Picker>(Phone.Screen.Top).Count == 3);
                 var map = Phone.Screen.Top;
@@ -302,6 +317,7 @@ namespace DraveRen.Tests
                 Assert.Equal((12.5m, "Bullone"), ((decimal)k1["Prezzo"], (string)k1["Descrizione"]));
                 Assert.Equal(12.5m, (decimal)Rows("SELECT Json FROM magazzino WHERE Codice='K1'").Single()["Prezzo"]);
                 Assert.Equal(0m, (decimal)Rows("SELECT Json FROM articoli WHERE Codice='K2'").Single()["Prezzo"]);
+                Assert.Equal(1234.5m, (decimal)Rows("SELECT Json FROM articoli WHERE Codice='K3'").Single()["Prezzo"]);
             }
             finally { CultureInfo.DefaultThreadCurrentCulture = culture; }
         }
