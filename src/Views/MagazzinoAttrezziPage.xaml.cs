@@ -57,10 +57,8 @@ namespace DraveRen.Views
             }
             else
             {
-                // Here the technician is found by matching the logged-in operator, unlike the
-                // other warehouse page; if no employee matches, cc is null and the next line
-                // throws.
-                var cc = AppManager.Dipendenti.Items.FirstOrDefault(o => o.Utente == AppManager.Operatore);
+                // The logged-in technician, as on the other warehouse page.
+                var cc = AppManager.CurrentDipendente;
                 StockAttrezziPage esterni = new StockAttrezziPage(cc.Id);
                 esterni.Title =cc.NomeCognome;
                 Children.Add(esterni);
@@ -74,9 +72,8 @@ namespace DraveRen.Views
 
             if (sender == nuovo)
             {
-                // The current tab is never a StockPage (this page adds only summary,
-                // StockAttrezziPage and SpostamentiPage tabs), so "Nuovo" always adds a movement.
-                if (this.CurrentPage.GetType() == typeof(StockPage))
+                // On the tools' stock tab "Nuovo" adds a stock row; on the others, a movement.
+                if (this.CurrentPage.GetType() == typeof(StockAttrezziPage))
                     AppManager.StockAttrezzi.AddItemCommand.Execute(null);
                 else
                     AppManager.Spostamenti.AddItemCommand.Execute(null);

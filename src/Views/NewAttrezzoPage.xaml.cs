@@ -57,6 +57,8 @@ namespace DraveRen.Views
 
         private async void Stock_Loaded(object sender, EventArgs e)
         {
+            // The field is filled once; a later load leaves what the user typed.
+            AppManager.StockAttrezzi.Loaded -= this.Stock_Loaded;
             // A new tool has no code yet, so the field stays empty until one is entered and saved.
             if (string.IsNullOrEmpty(Item?.Codice))
                 return;

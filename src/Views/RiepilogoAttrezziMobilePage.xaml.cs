@@ -65,12 +65,12 @@ namespace DraveRen.Views
             _th_cerca.Start();
         }
 
-        private void Cerca(string testo)
+        private async void Cerca(string testo)
         {
             try
             {               
                     
-                    CaricaDatiPaged();
+                    await CaricaDatiPaged();
             }
             catch (Exception ee)
             {
@@ -97,7 +97,7 @@ namespace DraveRen.Views
                 CaricaDatiPaged();
         }
 
-        async void CaricaDatiPaged()
+        async System.Threading.Tasks.Task CaricaDatiPaged()
         {
             // The list is cleared and rebuilt in full on every load, search and move, so rows from
             // an earlier search never carry over.

@@ -73,12 +73,12 @@ namespace DraveRen.Views
             _th_cerca.Start();
         }
 
-        private void Cerca(string testo)
+        private async void Cerca(string testo)
         {
 
             try
             {
-                CaricaDatiPaged();
+                await CaricaDatiPaged();
             }
             catch (Exception ex)
             {
@@ -103,7 +103,7 @@ namespace DraveRen.Views
             }
             CaricaDatiPaged();
         }
-        private async void CaricaDatiPaged()
+        private async System.Threading.Tasks.Task CaricaDatiPaged()
         {
             // The pager is emptied first, so every call rebuilds the whole list from the loaded
             // stock. SyncPage then refreshes the visible page.

@@ -73,6 +73,8 @@ namespace DraveRen.Views
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            // Back here the employee selection is over: one left without a choice drops its transfer.
+            SelectionDipendentePage.Selezionato -= SelectionDipendentePage_Selezionato;
 
             Aggiorna();
         }

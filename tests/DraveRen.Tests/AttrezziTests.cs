@@ -134,6 +134,10 @@ namespace DraveRen.Tests
             Harness.Answer("Magazzino", "3");
             Harness.Ui.Invoke(() => { holders.SelectCommand.Execute(AppManager.StockAttrezzi.Items.First(o => o.Posizione == "t2")); return true; });
             Harness.Ui.WaitFor(() => Qty("t2") == 0 && Qty(Mag) == 8 && vm.Page[0].Esterni == 2);
+            int printed = Forms9Patch.PrintService.Printed.Count;
+            Harness.Tap(riep.ToolbarItems[0]);
+            Harness.Ui.WaitFor(() => Forms9Patch.PrintService.Printed.Count > printed);
+            Assert.Contains("Trapano", File.ReadAllText(Forms9Patch.PrintService.Printed.Last()));
             Harness.Query("DELETE FROM attrezzatura WHERE Posizione='t1'");
             Harness.Tap(page.ToolbarItems.First(t => t.Text == " Aggiorna"));
             Harness.Ui.WaitFor(() => vm.Page[0].Esterni == 0);
@@ -154,6 +158,28 @@ namespace DraveRen.Tests
             Pick(AppManager.Dipendenti.Items.First(d => d.Id == "t2"));
             Harness.Ui.WaitFor(() => Qty("t1") == 1 && Qty("t2") == 4);
             Assert.Contains("\"Id\":\"t1\"", (string)Harness.Query("SELECT Json FROM spostamenti").Single());
+        }
+
+        [Fact]
+        public void ATransferLeftOnTheSelectionIsNotRecordedByALaterOne()
+        {
+            var page = Open("admin");
+            var esterni = Harness.Ui.Invoke(() => (StockAttrezziPage)(page.CurrentPage = page.Children[1]));
+            var lista = esterni.FindByName<CollectionView>("ItemsListView");
+            Harness.Ui.Invoke(() => esterni.FindByName<Picker>("seledip").SelectedItem = AppManager.Dipendenti.Items.First(d => d.Id == "t1"));
+            Harness.Ui.WaitFor(() => lista.ItemsSource?.Cast<Stock>().FirstOrDefault()?.Posizione == "t1");
+            Harness.Answer("Tecnico", "1");
+            Harness.Ui.Invoke(() => { esterni.SpostamentoCommand.Execute(lista.ItemsSource.Cast<Stock>().Single()); return true; });
+            var scelta = Harness.Shown<SelectionDipendentePage>();
+            Harness.Ui.Run(() => scelta.Navigation.PopAsync()); // back, nobody chosen
+            Harness.Shown<StockAttrezziPage>();
+            Harness.Ui.Invoke(() => page.CurrentPage = page.Children[0]);
+            var (riep, list, row, vm) = Summary(page);
+            Harness.Answer("2");
+            Harness.Click(Harness.All<Button>(Cell(list)).First());
+            Pick(AppManager.Dipendenti.Items.First(d => d.Id == "t2"));
+            Harness.Ui.WaitFor(() => Harness.Query("SELECT Id FROM spostamenti").Count == 1 && Qty("t2") == 5 && Qty(Mag) == 3);
+            Assert.Equal(2, Qty("t1"));
         }
 
         [Fact]
@@ -217,14 +243,18 @@ namespace DraveRen.Tests
         }
 
         [Fact]
-        public void AStockRowIsEditedOnItsPage()
+        public void AStockRowIsEditedOnItsPageAndNuovoOnTheStockTabOpensANewOne()
         {
-            Open("admin");
+            var page = Open("admin");
             Harness.Ui.Invoke(() => { AppManager.StockAttrezzi.ItemTapped.Execute(AppManager.StockAttrezzi.Items.First(o => o.Posizione == "t1")); return true; });
             var form = Harness.Shown<NewStockAttrezziPage>();
             Harness.Ui.Invoke(() => Harness.All<Entry>(form)[3].Text = "6");
             Harness.Tap(form.ToolbarItems[0]);
             Harness.Ui.WaitFor(() => Qty("t1") == 6);
+            Harness.Shown<MagazzinoAttrezziPage>();
+            Harness.Ui.Invoke(() => page.CurrentPage = page.Children[1]);
+            Harness.Tap(page.ToolbarItems.First(t => t.Text == "Nuovo"));
+            Assert.True(Harness.Shown<NewStockAttrezziPage>().Item.Nuovo);
         }
     }
 }
