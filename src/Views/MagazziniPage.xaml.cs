@@ -239,9 +239,10 @@ namespace DraveRen.Views
                             string linea = await reader.ReadLineAsync();
                             // Only "RCFO" records are read. Fields are fixed-width: code at 82 (15
                             // chars), description at 97 (50), quantity at 153 (8). A shorter line
-                            // makes Substring throw.
+                            // (trailing spaces trimmed) is padded back to 161.
                             if (linea.StartsWith("RCFO"))
                             {
+                                linea = linea.PadRight(161);
                                 string code = linea.Substring(82,15)?.Trim() ?? "";
                                 Articolo arti = AppManager.Articoli.Items.FirstOrDefault(o => o.Codice == code);
                                 // An unknown code creates a new article, so the order line can

@@ -90,12 +90,14 @@ namespace DraveRen.Views
                     {
                             var linea = await reader.ReadLineAsync();
                             // Two line formats are accepted. An "RCFO" record has fixed columns:
-                            // code at 82–96, description at 97–146 and quantity at 153–160. Such a
-                            // line must be at least 161 characters long, or Substring throws.
+                            // code at 82–96, description at 97–146 and quantity at 153–160. A
+                            // shorter line (trailing spaces trimmed) is padded back to 161.
                             if (linea.StartsWith("RCFO"))
                             {                            
+                                linea = linea.PadRight(161);
                                 string code = linea.Substring(82, 15)?.Trim() ?? "";
-                                var arti = AppManager.Articoli.Items.FirstOrDefault(o => o.Codice == code);
+                                // A code already met earlier in this file reuses that new item.
+                                var arti = AppManager.Articoli.Items.FirstOrDefault(o => o.Codice == code) ?? Nuovi.FirstOrDefault(o => o.Codice == code);
                                 if (arti == null)
                                 {
                                     arti = new Articolo

@@ -76,6 +76,16 @@ namespace DraveRen.Tests
         }
 
         [Fact]
+        public void ACodeOnTwoLinesIsOneNewArticleAndATrimmedLineIsRead()
+        {
+            // K2's quantity is written left-aligned and the line's trailing spaces are trimmed.
+            Import(Rcfo("N1", "Articolo nuovo", 3), Rcfo("N1", "Articolo nuovo", 2), Rcfo("K2", "Articolo K2", 0).Substring(0, 153) + "5");
+            var ia = Harness.Shown<ImportaArticoliPage>();
+            Assert.Equal(new[] { "N1" }, Codes(ia.FindByName<CollectionView>("ItemsListView")));
+            Assert.Equal(new[] { "K2" }, Ordered());
+        }
+
+        [Fact]
         public void AFileWithNothingImportableIsRefused()
         {
             Import(Rcfo("K2", "Articolo K2", 0), "riga corta");
