@@ -72,6 +72,8 @@ namespace DraveRen.Views
         /// </summary>
         private async void Stock_Loaded(object sender, EventArgs e)
         {
+            // The quantities are filled once; a later load leaves what the user typed.
+            AppManager.Stock.Loaded -= Stock_Loaded;
             // A new article has no code yet, so there is nothing to look up.
             if (string.IsNullOrEmpty(Item?.Codice))
                 return;
@@ -142,9 +144,9 @@ namespace DraveRen.Views
                 string msg = "";
                 if (string.IsNullOrEmpty(Item.Descrizione) || string.IsNullOrEmpty(Item.Codice))
                     msg = "Inserire il codice e la descrizione";
-                // The related code defaults to the article's own code, so an empty related field
-                // links the article to itself.
-                Item.CodiceCorrelato = Item.Codice;
+                // The related code defaults to the article's own (trimmed) code, so an empty
+                // related field links the article to itself.
+                Item.CodiceCorrelato = Item.Codice?.Trim();
 
                 if (!string.IsNullOrEmpty(codicecorr.Text))
                 {
@@ -353,13 +355,15 @@ namespace DraveRen.Views
         private async void Button_Clicked(object sender, EventArgs e)
         {
             // The handler is attached after navigation, so the selection made on that page fills
-            // the related-code field. Each visit adds one more subscription.
+            // the related-code field. Removing before adding keeps a single subscription.
             await Shell.Current.GoToAsync(nameof(SelectionPage));
+            SelectionPage.Selezionato -= SelectionPage_Selezionato;
             SelectionPage.Selezionato += SelectionPage_Selezionato;
         }
 
         private void SelectionPage_Selezionato(object sender, object e)
         {
+            SelectionPage.Selezionato -= SelectionPage_Selezionato;
             Articolo art = e as Articolo;
 
             if (art != null)

@@ -267,7 +267,7 @@ namespace DraveRen.Views
         private async void print_Clicked(object sender, EventArgs e)
         {
             StringBuilder sb = new StringBuilder();
-            string ht= string.Format("<!DOCTYPE html><html><head><title>Report Spostamento del {0}</title ></head><body style='font-Size:0.8em;line-height:1em'><h2>Carico/scarico effettuato il {0}</H2><h3>eseguito da {1}<H3>"
+            string ht= string.Format("<!DOCTYPE html><html><head><title>Report Spostamento del {0}</title ></head><body style='font-Size:0.8em;line-height:1em'><h2>Carico/scarico effettuato il {0}</H2><h3>eseguito da {1}</H3>"
               , Item.DataOraString, Item.EseguitoDa);
             sb.Append(ht);
             // A customer destination is printed in green as Nome followed by the customer name in

@@ -273,7 +273,7 @@ namespace DraveRen.Views
         private async void print_Clicked(object sender, EventArgs e)
         {
             StringBuilder stb=new StringBuilder();
-            string temp = "<!DOCTYPE html><html><head><title>Report Spostamento del "+Item.DataOraString+ "</title ></head><body style='font-Size:0.8em;line-height:1em'><h2>Carico/scarico effettuato il "+Item.DataOraString+ "</H2><h3>eseguito da "+Item.EseguitoDa+"<H3>";
+            string temp = "<!DOCTYPE html><html><head><title>Report Spostamento del "+Item.DataOraString+ "</title ></head><body style='font-Size:0.8em;line-height:1em'><h2>Carico/scarico effettuato il "+Item.DataOraString+ "</H2><h3>eseguito da "+Item.EseguitoDa+"</H3>";
             // A customer destination is shown in green with the customer name from Cognome in
             // parentheses.
             var s1 = Item.Verso.Id == "55537a4f-0cb6-48e5-8095-d9b14dc7edb6" ? "<span style='color:green;'>" + Item.Verso.Nome + " (" + Item.Verso.Cognome + ") </span>" : Item.Verso.NomeCognome;

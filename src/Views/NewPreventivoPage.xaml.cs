@@ -123,14 +123,21 @@ namespace DraveRen.Views
                     TapGestureRecognizer tp = new TapGestureRecognizer();
                     tp.Tapped += async (sender, e) =>
                     {
-                        byte[] dow = await ImageService.DownloadImage(img);
-                        string[] vasco = img.Split('/');
-                        string ff = Path.GetTempPath() + vasco[vasco.Length - 1];
-                        File.WriteAllBytes(ff, dow);
-                        await Launcher.OpenAsync(new OpenFileRequest
+                        try
                         {
-                            File = new ReadOnlyFile(ff)
-                        });
+                            byte[] dow = await ImageService.DownloadImage(img);
+                            string[] vasco = img.Split('/');
+                            string ff = Path.GetTempPath() + vasco[vasco.Length - 1];
+                            File.WriteAllBytes(ff, dow);
+                            await Launcher.OpenAsync(new OpenFileRequest
+                            {
+                                File = new ReadOnlyFile(ff)
+                            });
+                        }
+                        catch (Exception ex)
+                        {
+                            MessagingCenter.Send(ex, "Error");
+                        }
                     };
                     imag.GestureRecognizers.Add(tp);
                     Button imb = new Button() { ImageSource = ImageSource.FromFile("delete.png"), WidthRequest = 60, HeightRequest = 60, Padding = new Thickness(8) };

@@ -200,7 +200,7 @@ namespace DraveRen.Views
         private async void print_Clicked(object sender, EventArgs e)
         {
             StringBuilder stb = new StringBuilder();
-            string temp = "<!DOCTYPE html><html><head><title>Report Spostamento del " + Item.DataOraString + "</title ></head><body style='font-Size:0.8em;line-height:1em'><h2>Spostamento effettuato il " + Item.DataOraString + "</H2><h3>eseguito da " + Item.EseguitoDa + "<H3>";
+            string temp = "<!DOCTYPE html><html><head><title>Report Spostamento del " + Item.DataOraString + "</title ></head><body style='font-Size:0.8em;line-height:1em'><h2>Spostamento effettuato il " + Item.DataOraString + "</H2><h3>eseguito da " + Item.EseguitoDa + "</H3>";
             stb.Append(temp);
             temp = $"<p>Da <strong>{Item.Da.NomeCognome}</strong> verso <b>{Item.Verso.NomeCognome}</b></p>";
             stb.Append(temp);

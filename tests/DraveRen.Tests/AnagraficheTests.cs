@@ -117,10 +117,11 @@ namespace DraveRen.Tests
         {
             var vm = Menu();
             var form = NewArticolo(vm);
-            Type(Entry(form, 0), "N1"); Type(Entry(form, 1), "Dado");
+            Type(Entry(form, 0), "N1 "); Type(Entry(form, 1), "Dado");
             Type(Field(form, "mago"), "5"); Type(Field(form, "usato"), "2");
             Tool(form, " Salva");
             Harness.Ui.WaitFor(() => Rows("SELECT Json FROM magazzino WHERE Codice='N1'").Select(r => (int)r["Quanto"]).OrderBy(q => q).SequenceEqual(new[] { 2, 5 }));
+            Assert.Equal("N1", (string)Rows("SELECT Json FROM articoli").Single()["CodiceCorrelato"]);
 
             Harness.Shown<ArticoliPage>();
             Tap(AppManager.Articoli, () => AppManager.Articoli.Page.Single(a => a.Codice == "N1"));
@@ -193,6 +194,14 @@ namespace DraveRen.Tests
             Harness.Ui.WaitFor(() => Rows("SELECT Json FROM attrezzatura WHERE Codice='T1'").Any(r => (string)r["Posizione"] == Mag && (int)r["Quanto"] == 3));
             Tap(AppManager.Attrezzi, () => AppManager.Attrezzi.Page.Single(a => a.Codice == "T1"));
             var mago = Field(Harness.Shown<NewAttrezzoPage>(), "mago");
+            Harness.Ui.WaitFor(() => mago.Text == "3");
+
+            // On a new start the tool's page loads the tool stock itself.
+            Open(Menu(keepData: true), "anag_att");
+            Harness.Shown<AttrezziPage>();
+            Harness.Ui.WaitFor(() => AppManager.Attrezzi.IsLoaded);
+            Tap(AppManager.Attrezzi, () => AppManager.Attrezzi.Page.Single(a => a.Codice == "T1"));
+            mago = Field(Harness.Shown<NewAttrezzoPage>(), "mago");
             Harness.Ui.WaitFor(() => mago.Text == "3");
         }
 

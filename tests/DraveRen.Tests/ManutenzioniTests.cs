@@ -134,6 +134,12 @@ namespace DraveRen.Tests
             Harness.Click(Harness.Ui.Invoke(() => (Button)((StackLayout)foto.Parent).Children[1]));
             Harness.Ui.WaitFor(() => Media(form).Count == 1);
             Assert.Contains("/scan_2584altd88/fattura.pdf", (string)Harness.Query("SELECT Json FROM media_store").Single());
+
+            // A document the server no longer has: the failed download is reported.
+            File.Delete(Path.Combine(media.Folder, "web/scan_2584altd88/fattura.pdf"));
+            var pdf = Harness.All<Image>(form).Single();
+            Harness.Ui.Invoke(() => { ((TapGestureRecognizer)pdf.GestureRecognizers[0]).SendTapped(pdf); return true; });
+            Harness.SawDialog("Errore:");
         }
 
         [Fact]
