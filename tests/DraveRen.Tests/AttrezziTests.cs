@@ -48,6 +48,18 @@ namespace DraveRen.Tests
             return (riep, list, Harness.Ui.Invoke(() => vm.Page[0]), vm);
         }
 
+        // On the stock tab, picks Mario (t1) and starts moving one of his tools to a technician.
+        static SelectionDipendentePage MoveOneOfMarios(MagazzinoAttrezziPage page)
+        {
+            var esterni = Harness.Ui.Invoke(() => (StockAttrezziPage)(page.CurrentPage = page.Children[1]));
+            var lista = esterni.FindByName<CollectionView>("ItemsListView");
+            Harness.Ui.Invoke(() => esterni.FindByName<Picker>("seledip").SelectedItem = AppManager.Dipendenti.Items.First(d => d.Id == "t1"));
+            Harness.Ui.WaitFor(() => lista.ItemsSource?.Cast<Stock>().FirstOrDefault()?.Posizione == "t1");
+            Harness.Answer("Tecnico", "1");
+            Harness.Ui.Invoke(() => { esterni.SpostamentoCommand.Execute(lista.ItemsSource.Cast<Stock>().Single()); return true; });
+            return Harness.Shown<SelectionDipendentePage>();
+        }
+
         static void Pick(Dipendente who)
         {
             var scelta = Harness.Shown<SelectionDipendentePage>();
@@ -147,13 +159,7 @@ namespace DraveRen.Tests
         public void AdminPicksATechnicianAndMovesTheirToolsToAnother()
         {
             var page = Open("admin");
-            var esterni = Harness.Ui.Invoke(() => (StockAttrezziPage)(page.CurrentPage = page.Children[1]));
-            var lista = esterni.FindByName<CollectionView>("ItemsListView");
-            Harness.Ui.Invoke(() => esterni.FindByName<Picker>("seledip").SelectedItem = AppManager.Dipendenti.Items.First(d => d.Id == "t1"));
-            Harness.Ui.WaitFor(() => lista.ItemsSource?.Cast<Stock>().FirstOrDefault()?.Posizione == "t1");
-            Harness.Answer("Tecnico", "1");
-            Harness.Ui.Invoke(() => { esterni.SpostamentoCommand.Execute(lista.ItemsSource.Cast<Stock>().Single()); return true; });
-            var scelta = Harness.Shown<SelectionDipendentePage>();
+            var scelta = MoveOneOfMarios(page);
             Assert.DoesNotContain(Harness.Ui.Invoke(() => scelta.FindByName<CollectionView>("ItemsListView").ItemsSource.Cast<Dipendente>().ToList()), d => d.Id == "t1");
             Pick(AppManager.Dipendenti.Items.First(d => d.Id == "t2"));
             Harness.Ui.WaitFor(() => Qty("t1") == 1 && Qty("t2") == 4);
@@ -164,13 +170,7 @@ namespace DraveRen.Tests
         public void ATransferLeftOnTheSelectionIsNotRecordedByALaterOne()
         {
             var page = Open("admin");
-            var esterni = Harness.Ui.Invoke(() => (StockAttrezziPage)(page.CurrentPage = page.Children[1]));
-            var lista = esterni.FindByName<CollectionView>("ItemsListView");
-            Harness.Ui.Invoke(() => esterni.FindByName<Picker>("seledip").SelectedItem = AppManager.Dipendenti.Items.First(d => d.Id == "t1"));
-            Harness.Ui.WaitFor(() => lista.ItemsSource?.Cast<Stock>().FirstOrDefault()?.Posizione == "t1");
-            Harness.Answer("Tecnico", "1");
-            Harness.Ui.Invoke(() => { esterni.SpostamentoCommand.Execute(lista.ItemsSource.Cast<Stock>().Single()); return true; });
-            var scelta = Harness.Shown<SelectionDipendentePage>();
+            var scelta = MoveOneOfMarios(page);
             Harness.Ui.Run(() => scelta.Navigation.PopAsync()); // back, nobody chosen
             Harness.Shown<StockAttrezziPage>();
             Harness.Ui.Invoke(() => page.CurrentPage = page.Children[0]);
