@@ -367,7 +367,6 @@ namespace DraveRen.ViewModels
                 {
                     IsBusy = false;
                 }
-                IsBusy = false;
                 // NewArticoli is never filled in this method, so the completion alert is the
                 // branch that runs.
                 if (NewArticoli.Count > 0)
