@@ -92,7 +92,7 @@ namespace DraveRen.ViewModels
                 }
                 // This destination id gets no merge or new row, so goods sent there only leave the
                 // source.
-                if (Item.Verso.Id != "55537a4f-0cb6-48e5-8095-d9b14dc7edb6") // cliente always recive new item, not aggregate
+                if (Item.Verso.Id != AppManager.GUI_CLIENTE) // cliente always recive new item, not aggregate
                 {
                     gig = destibnatario.FirstOrDefault(o => o.Codice == stock.Codice);
                     if (gig != null)

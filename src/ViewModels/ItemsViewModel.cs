@@ -315,7 +315,7 @@ namespace DraveRen.ViewModels
                                     if (pippo.Quanto > 0)
                                     {
                                         //cerchiamo nello store addetto
-                                        var stock = AppManager.Stock.Items.FirstOrDefault(o => o.Codice == pippo.Codice && o.Posizione == "37a4555f-b60c-458e-8910-d14dc9b7b6ed");
+                                        var stock = AppManager.Stock.Items.FirstOrDefault(o => o.Codice == pippo.Codice && o.Posizione == AppManager.GUI_MAGAZZINO);
                                         // A stock entry is found by code plus this fixed position id;
                                         // when none exists a new one is built with Nuovo set, which
                                         // routes it to OperationAdd below.
@@ -328,7 +328,7 @@ namespace DraveRen.ViewModels
                                             Ean = pippo.Ean,
                                             Id = Guid.NewGuid().ToString(),
                                             Note = pippo.Note,
-                                            Posizione = "37a4555f-b60c-458e-8910-d14dc9b7b6ed",
+                                            Posizione = AppManager.GUI_MAGAZZINO,
                                             Quanto = pippo.Quanto,
                                             Prezzo = pippo.Prezzo,
                                             Scaffale = pippo.Scaffale,

@@ -56,14 +56,14 @@ namespace DraveRen.ViewModels
                 {
                     switch (posizione.Key)
                     {
-                        case "37a4555f-b60c-458e-8910-d14dc9b7b6ed":
+                        case AppManager.GUI_MAGAZZINO:
                             result.Add(new Stock()
                             {
                                 Nome = "Magazzino principale",
                                 Quanto = posizione.Sum((o) => o.Quanto)
                             });
                             break;
-                        case "d2f6d310-1930-48b4-8a3a-3990072a05df6":
+                        case AppManager.GUI_USATO:
                             result.Add(new Stock()
                             {
                                 Nome = "Magazzino usato",

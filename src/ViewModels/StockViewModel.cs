@@ -110,7 +110,7 @@ namespace DraveRen.ViewModels
                         Scorta = primoStock.Scorta,
                         Pezzi = q
                     });
-                else if (grp.Key == "37a4555f-b60c-458e-8910-d14dc9b7b6ed")
+                else if (grp.Key == AppManager.GUI_MAGAZZINO)
                 {
                     result.Add(new Stock
                     {
@@ -122,7 +122,7 @@ namespace DraveRen.ViewModels
                         Pezzi = q
                     });
                 }
-                else if (grp.Key == "d2f6d310-1930-48b4-8a3a-3990072a05df6")
+                else if (grp.Key == AppManager.GUI_USATO)
                 {
                     result.Add(new Stock
                     {

@@ -279,7 +279,7 @@ namespace DraveRen.Views
                                             Ean = arti.Ean,
                                             Id = Guid.NewGuid().ToString(),
                                             Note = arti.Note,
-                                            Posizione = "37a4555f-b60c-458e-8910-d14dc9b7b6ed",
+                                            Posizione = AppManager.GUI_MAGAZZINO,
                                             Quanto = quanto,
                                             Prezzo = arti.Prezzo,
                                             Scaffale = arti.Scaffale,

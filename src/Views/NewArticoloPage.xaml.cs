@@ -80,14 +80,14 @@ namespace DraveRen.Views
 
             var egino = await AppManager.Stock.GetDisponibilita(Item.Codice);
 
-            var chini = egino.FirstOrDefault(o => o.Posizione== "37a4555f-b60c-458e-8910-d14dc9b7b6ed");
+            var chini = egino.FirstOrDefault(o => o.Posizione== AppManager.GUI_MAGAZZINO);
 
             if (chini != null)
                 mago.Text = chini.Pezzi.ToString();
             else
                 mago.Text = "0";
 
-            chini = egino.FirstOrDefault(o => o.Posizione == "d2f6d310-1930-48b4-8a3a-3990072a05df6");
+            chini = egino.FirstOrDefault(o => o.Posizione == AppManager.GUI_USATO);
 
             if (chini != null)
                 usato.Text = chini.Pezzi.ToString();
@@ -219,7 +219,7 @@ namespace DraveRen.Views
                     egi.UpdateUrl(Item.Url1, Item.Url2, Item.Url3);
 
                     //nel kit lasciamo inalterato la quantità, si inserisce nel numero per kit
-                    if (egi.Posizione == "37a4555f-b60c-458e-8910-d14dc9b7b6ed")
+                    if (egi.Posizione == AppManager.GUI_MAGAZZINO)
                     {
                         // For a kit, the typed number goes into Pezzi and Quanto is left as it
                         // was. For a normal article, Pezzi is reset to 0 and the typed number
@@ -236,7 +236,7 @@ namespace DraveRen.Views
                         maga = true;
                     }
 
-                    if (egi.Posizione == "d2f6d310-1930-48b4-8a3a-3990072a05df6")
+                    if (egi.Posizione == AppManager.GUI_USATO)
                     {
                         if (!egi.Kit)
                         {
@@ -265,7 +265,7 @@ namespace DraveRen.Views
                         Ean = Item.Ean,
                         Id = Guid.NewGuid().ToString(),
                         Note = Item.Note,
-                        Posizione = "37a4555f-b60c-458e-8910-d14dc9b7b6ed",
+                        Posizione = AppManager.GUI_MAGAZZINO,
                         Kit = Item.Kit,
                         NumeroPerKit = Item.NumeroPerKit,
                         Quanto = regolo,
@@ -301,7 +301,7 @@ namespace DraveRen.Views
                         Ean = Item.Ean,
                         Id = Guid.NewGuid().ToString(),
                         Note = Item.Note,
-                        Posizione = "d2f6d310-1930-48b4-8a3a-3990072a05df6",
+                        Posizione = AppManager.GUI_USATO,
                         Kit = Item.Kit,
                         NumeroPerKit = Item.NumeroPerKit,
                         Quanto = pregolo,

@@ -14,7 +14,7 @@ namespace DraveRen.Views
         /// Stock records whose Posizione equals this value are the main-warehouse records; the
         /// quantity field reads and writes only those.
         /// </summary>
-        private const string IdMagazzino = "37a4555f-b60c-458e-8910-d14dc9b7b6ed";
+        private const string IdMagazzino = AppManager.GUI_MAGAZZINO;
 
         /// <summary>
         /// Set by the caller before navigating here; the constructor consumes it and resets it to

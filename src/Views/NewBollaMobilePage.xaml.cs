@@ -29,12 +29,12 @@ namespace DraveRen.Views
             dipe = AppManager.Dipendenti.Items.ToList();
             // Setting this before pushing the page opens that transfer for editing. The
             // constructor reads it once and then clears it, so the next page opens empty.
-            dipe.Insert(0, new Dipendente() { Id = "d2f6d310-1930-48b4-8a3a-3990072a05df6", Nome = "Usato"});
+            dipe.Insert(0, new Dipendente() { Id = AppManager.GUI_USATO, Nome = "Usato"});
             // Both inserts go at index 0, so the order ends up Magazzino, Usato, then the
             // employees, then Cliente. A new transfer's defaults depend on this: Da takes the
             // first entry and Verso the last.
-            dipe.Insert(0, new Dipendente() { Id = "37a4555f-b60c-458e-8910-d14dc9b7b6ed", Nome = "Magazzino" });
-            dipe.Add(new Dipendente() { Id = "55537a4f-0cb6-48e5-8095-d9b14dc7edb6", Nome = "Cliente" });
+            dipe.Insert(0, new Dipendente() { Id = AppManager.GUI_MAGAZZINO, Nome = "Magazzino" });
+            dipe.Add(new Dipendente() { Id = AppManager.GUI_CLIENTE, Nome = "Cliente" });
             da_picker.ItemsSource = dipe;
             da_picker.ItemDisplayBinding = new Binding("NomeCognome");
             verso_picker.ItemsSource = dipe;
@@ -50,7 +50,7 @@ namespace DraveRen.Views
                 da_picker.SelectedItem = dipe.Find(o => o.Id == Item.Da.Id);
                 verso_picker.SelectedItem = dipe.Find(o => o.Id == Item.Verso.Id);
                 // For the Cliente entry, the customer name is kept in Verso.Cognome.
-                if(Item.Verso.Id== "55537a4f-0cb6-48e5-8095-d9b14dc7edb6")
+                if(Item.Verso.Id== AppManager.GUI_CLIENTE)
                     entry_cliente.Text = Item.Verso.Cognome;
                 flagstop = false;
             }
@@ -100,7 +100,7 @@ namespace DraveRen.Views
                 Dipendente verz = verso_picker.SelectedItem as Dipendente;
                 Item.Da = daz;
                 Item.Verso = verz;
-                if (verz.Id == "55537a4f-0cb6-48e5-8095-d9b14dc7edb6") verz.Cognome = entry_cliente.Text;
+                if (verz.Id == AppManager.GUI_CLIENTE) verz.Cognome = entry_cliente.Text;
                 Item.EseguitoDa = AppManager.Operatore;
                 Item.Nuovo = false;
                 await _viewModel.AddBollaAsync(Item);
@@ -272,7 +272,7 @@ namespace DraveRen.Views
             sb.Append(ht);
             // A customer destination is printed in green as Nome followed by the customer name in
             // brackets. Any other destination prints NomeCognome.
-            ht = string.Format("<p>Da <strong>{0}</strong> verso <b>{1}</b></p>",Item.Da.NomeCognome,Item.Verso.Id=="55537a4f-0cb6-48e5-8095-d9b14dc7edb6"?"<span style='color:green;'>"+Item.Verso.Nome+ " ("+ Item.Verso.Cognome+") </span>": Item.Verso.NomeCognome);
+            ht = string.Format("<p>Da <strong>{0}</strong> verso <b>{1}</b></p>",Item.Da.NomeCognome,Item.Verso.Id==AppManager.GUI_CLIENTE?"<span style='color:green;'>"+Item.Verso.Nome+ " ("+ Item.Verso.Cognome+") </span>": Item.Verso.NomeCognome);
             sb.Append(ht);
             ht = "<div style='display:flex; flex-direction:row; padding: 0 24px; background:#c6c6c6;'><p style='flex:1; '>Codice</p><p style='flex:4; '>Descrizione</p><p style='flex:1; '>Quantità</p></div>";
             sb.Append(ht);

@@ -27,13 +27,13 @@ namespace DraveRen.Views
 
             dipe = AppManager.Dipendenti.Items.ToList();
 
-            dipe.Insert(0, new Dipendente { Id = "d2f6d310-1930-48b4-8a3a-3990072a05df6", Nome = "Usato" });
+            dipe.Insert(0, new Dipendente { Id = AppManager.GUI_USATO, Nome = "Usato" });
 
             // Inserted at index 0 after "Usato", so "Magazzino" ends up first and becomes the
             // default source through dipe.First().
-            dipe.Insert(0, new Dipendente { Id = "37a4555f-b60c-458e-8910-d14dc9b7b6ed", Nome = "Magazzino" });
+            dipe.Insert(0, new Dipendente { Id = AppManager.GUI_MAGAZZINO, Nome = "Magazzino" });
 
-            dipe.Add(new Dipendente { Id = "55537a4f-0cb6-48e5-8095-d9b14dc7edb6", Nome = "Cliente" });
+            dipe.Add(new Dipendente { Id = AppManager.GUI_CLIENTE, Nome = "Cliente" });
             // The "Cliente" entry is appended last, so a new note defaults to it as destination
             // through dipe.Last().
             da_picker.ItemsSource = dipe;
@@ -53,7 +53,7 @@ namespace DraveRen.Views
                 verso_picker.SelectedItem = dipe.Find(o => o.Id == Item.Verso.Id);
                 // For a customer destination the customer's name is stored in Verso.Cognome and
                 // shown in the entry.
-                if (Item.Verso.Id == "55537a4f-0cb6-48e5-8095-d9b14dc7edb6")
+                if (Item.Verso.Id == AppManager.GUI_CLIENTE)
                     entry_cliente.Text = Item.Verso.Cognome;
                 flagstop = false;
             }
@@ -96,7 +96,7 @@ namespace DraveRen.Views
                 Dipendente verz = (Dipendente)verso_picker.SelectedItem;
                 Item.Da = daz;
                 Item.Verso = verz;
-                if (verz.Id == "55537a4f-0cb6-48e5-8095-d9b14dc7edb6") verz.Cognome = entry_cliente.Text;
+                if (verz.Id == AppManager.GUI_CLIENTE) verz.Cognome = entry_cliente.Text;
                 Item.EseguitoDa = AppManager.Operatore;
                
                 // Nuovo is cleared before the add call, so a saved note later fails the first
@@ -276,7 +276,7 @@ namespace DraveRen.Views
             string temp = "<!DOCTYPE html><html><head><title>Report Spostamento del "+Item.DataOraString+ "</title ></head><body style='font-Size:0.8em;line-height:1em'><h2>Carico/scarico effettuato il "+Item.DataOraString+ "</H2><h3>eseguito da "+Item.EseguitoDa+"</H3>";
             // A customer destination is shown in green with the customer name from Cognome in
             // parentheses.
-            var s1 = Item.Verso.Id == "55537a4f-0cb6-48e5-8095-d9b14dc7edb6" ? "<span style='color:green;'>" + Item.Verso.Nome + " (" + Item.Verso.Cognome + ") </span>" : Item.Verso.NomeCognome;
+            var s1 = Item.Verso.Id == AppManager.GUI_CLIENTE ? "<span style='color:green;'>" + Item.Verso.Nome + " (" + Item.Verso.Cognome + ") </span>" : Item.Verso.NomeCognome;
 
             stb.Append(temp);
             temp = $"<p>Da <strong>{Item.Da.NomeCognome}</strong> verso <b>{s1}</b></p>";

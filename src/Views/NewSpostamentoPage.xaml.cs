@@ -27,11 +27,11 @@ namespace DraveRen.Views
 
             dipe = AppManager.Dipendenti.Items.ToList();
 
-            dipe.Insert(0, new Dipendente { Id = "d2f6d310-1930-48b4-8a3a-3990072a05df6", Nome = "Usato" });
+            dipe.Insert(0, new Dipendente { Id = AppManager.GUI_USATO, Nome = "Usato" });
 
             // Inserted at index 0 after "Usato", so "Magazzino" ends up first and becomes the
             // default source through dipe.First().
-            dipe.Insert(0, new Dipendente { Id = "37a4555f-b60c-458e-8910-d14dc9b7b6ed", Nome = "Magazzino" });
+            dipe.Insert(0, new Dipendente { Id = AppManager.GUI_MAGAZZINO, Nome = "Magazzino" });
 
             da_picker.ItemsSource = dipe;
             da_picker.ItemDisplayBinding = new Binding("NomeCognome");

@@ -25,7 +25,7 @@ namespace DraveRen.Views
                 EditItem = null;
             }
             else
-                Item = new Stock { Id = Guid.NewGuid().ToString(), Nuovo = true, Posizione = "37a4555f-b60c-458e-8910-d14dc9b7b6ed" };
+                Item = new Stock { Id = Guid.NewGuid().ToString(), Nuovo = true, Posizione = AppManager.GUI_MAGAZZINO };
 
             BindingContext = this;
         }

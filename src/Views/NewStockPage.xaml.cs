@@ -29,13 +29,13 @@ namespace DraveRen.Views
                 quanto.Text = Item.Pezzi.ToString();
             }
             else
-                Item = new Stock { Id = Guid.NewGuid().ToString(), Nuovo = true, Posizione = "37a4555f-b60c-458e-8910-d14dc9b7b6ed" };
+                Item = new Stock { Id = Guid.NewGuid().ToString(), Nuovo = true, Posizione = AppManager.GUI_MAGAZZINO };
 
             // The positions are the warehouse, the used warehouse and the technicians, as in
             // NewBollaPage.
             dipe = AppManager.Dipendenti.Items.ToList();
-            dipe.Insert(0, new Dipendente { Id = "d2f6d310-1930-48b4-8a3a-3990072a05df6", Nome = "Usato" });
-            dipe.Insert(0, new Dipendente { Id = "37a4555f-b60c-458e-8910-d14dc9b7b6ed", Nome = "Magazzino" });
+            dipe.Insert(0, new Dipendente { Id = AppManager.GUI_USATO, Nome = "Usato" });
+            dipe.Insert(0, new Dipendente { Id = AppManager.GUI_MAGAZZINO, Nome = "Magazzino" });
             posizione.ItemsSource = dipe;
             posizione.ItemDisplayBinding = new Binding("NomeCognome");
             posizione.SelectedItem = dipe.Find(o => o.Id == Item.Posizione);

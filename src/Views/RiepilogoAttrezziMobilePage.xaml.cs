@@ -130,7 +130,7 @@ namespace DraveRen.Views
                 // The warehouse quantity is the sum of Quanto over rows whose Posizione is the
                 // warehouse id; the same id is used as Da or Verso on every move this page
                 // records.
-                int somma = arti.Where(o => o.Posizione == "37a4555f-b60c-458e-8910-d14dc9b7b6ed").Sum(o => o.Quanto);
+                int somma = arti.Where(o => o.Posizione == AppManager.GUI_MAGAZZINO).Sum(o => o.Quanto);
                 Attrezzo kk = AppManager.Attrezzi.Items.FirstOrDefault(o => o.Codice == arti.Key);
 
                 // A code in stock but absent from the Attrezzi list gets no row; its code is
@@ -148,7 +148,7 @@ namespace DraveRen.Views
                     Descrizione = kk.Descrizione,
                     Id = Guid.NewGuid().ToString(),
                     Note = kk.Note,
-                    Posizione = "37a4555f-b60c-458e-8910-d14dc9b7b6ed",
+                    Posizione = AppManager.GUI_MAGAZZINO,
                     Quanto = somma,
                     Scaffale = kk.Scaffale,
                     Scorta = kk.Scorta,
@@ -299,7 +299,7 @@ namespace DraveRen.Views
                     _bolla = new Spostamento
                     {
                         Id = Guid.NewGuid().ToString(),
-                        Da = new Dipendente { Id = "37a4555f-b60c-458e-8910-d14dc9b7b6ed", Nome = "Magazzino" },
+                        Da = new Dipendente { Id = AppManager.GUI_MAGAZZINO, Nome = "Magazzino" },
                         Data = DateTime.Now,
                         EseguitoDa = AppManager.Operatore
                     };
@@ -337,7 +337,7 @@ namespace DraveRen.Views
                     _bolla = new Spostamento
                     {
                         Id = Guid.NewGuid().ToString(),
-                        Da = new Dipendente { Id = "37a4555f-b60c-458e-8910-d14dc9b7b6ed", Nome = "Magazzino" },
+                        Da = new Dipendente { Id = AppManager.GUI_MAGAZZINO, Nome = "Magazzino" },
                         Data = DateTime.Now,
                         EseguitoDa = AppManager.Operatore,
                         Verso = AppManager.CurrentDipendente,
@@ -439,7 +439,7 @@ namespace DraveRen.Views
                         Spostamento bolletta = new Spostamento
                         {
                             Da = AppManager.CurrentDipendente,
-                            Verso = new Cliente { Id = "37a4555f-b60c-458e-8910-d14dc9b7b6ed", Nome = "Magazzino" },
+                            Verso = new Cliente { Id = AppManager.GUI_MAGAZZINO, Nome = "Magazzino" },
                             Data = DateTime.Now,
                             EseguitoDa = AppManager.Operatore
                         };
@@ -540,7 +540,7 @@ namespace DraveRen.Views
                     Spostamento bolletta = new Spostamento
                     {
                         Da = dipe,
-                        Verso = new Cliente { Id = "37a4555f-b60c-458e-8910-d14dc9b7b6ed", Nome = "Magazzino" },
+                        Verso = new Cliente { Id = AppManager.GUI_MAGAZZINO, Nome = "Magazzino" },
                         Data = DateTime.Now,
                         EseguitoDa = AppManager.Operatore
                     };

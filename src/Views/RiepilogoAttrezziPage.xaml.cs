@@ -133,7 +133,7 @@ namespace DraveRen.Views
                 // "Magazzino" party in transfers. Esterni is the rest. For example, rows of 5 at
                 // the warehouse, 2 with one technician and 3 with another give Quanto 5 and
                 // Esterni 5.
-                var somma = arti.Where(o => o.Posizione == "37a4555f-b60c-458e-8910-d14dc9b7b6ed").Sum(o => o.Quanto);
+                var somma = arti.Where(o => o.Posizione == AppManager.GUI_MAGAZZINO).Sum(o => o.Quanto);
                 var dritto = AppManager.Attrezzi.Items.FirstOrDefault(o => o.Codice == arti.Key);
                 // Codes that have stock but no entry in Attrezzi are not listed. They are
                 // collected and shown in one alert after the page is synced.
@@ -152,7 +152,7 @@ namespace DraveRen.Views
                         Descrizione = dritto.Descrizione,
                         Id = Guid.NewGuid().ToString(),
                         Note = dritto.Note,
-                        Posizione = "37a4555f-b60c-458e-8910-d14dc9b7b6ed",
+                        Posizione = AppManager.GUI_MAGAZZINO,
                         Quanto = somma,
                         Scaffale = dritto.Scaffale,
                         Scorta = dritto.Scorta,
@@ -295,7 +295,7 @@ namespace DraveRen.Views
                     _bolla = new Spostamento
                     {
                         Id = Guid.NewGuid().ToString(),
-                        Da = new Dipendente { Id = "37a4555f-b60c-458e-8910-d14dc9b7b6ed", Nome = "Magazzino" },
+                        Da = new Dipendente { Id = AppManager.GUI_MAGAZZINO, Nome = "Magazzino" },
                         Data = DateTime.Now,
                         EseguitoDa = AppManager.Operatore,
                     };
@@ -335,7 +335,7 @@ namespace DraveRen.Views
                     _bolla = new Spostamento
                     {
                         Id = Guid.NewGuid().ToString(),
-                        Da = new Dipendente { Id = "37a4555f-b60c-458e-8910-d14dc9b7b6ed", Nome = "Magazzino" },
+                        Da = new Dipendente { Id = AppManager.GUI_MAGAZZINO, Nome = "Magazzino" },
                         Verso = AppManager.CurrentDipendente,
                         Data = DateTime.Now,
                         EseguitoDa = AppManager.Operatore,
@@ -420,7 +420,7 @@ namespace DraveRen.Views
                         Spostamento bolletta = new Spostamento
                         {
                             Da = AppManager.CurrentDipendente,
-                            Verso = new Cliente { Id = "37a4555f-b60c-458e-8910-d14dc9b7b6ed", Nome = "Magazzino" },
+                            Verso = new Cliente { Id = AppManager.GUI_MAGAZZINO, Nome = "Magazzino" },
                             Data = DateTime.Now,
                             EseguitoDa = AppManager.Operatore,
                         };
@@ -474,7 +474,7 @@ namespace DraveRen.Views
                     Spostamento bolletta = new Spostamento
                     {
                         Da = dipe,
-                        Verso = new Cliente { Id = "37a4555f-b60c-458e-8910-d14dc9b7b6ed", Nome = "Magazzino" },
+                        Verso = new Cliente { Id = AppManager.GUI_MAGAZZINO, Nome = "Magazzino" },
                         Data = DateTime.Now,
                         EseguitoDa = AppManager.Operatore,
                     };

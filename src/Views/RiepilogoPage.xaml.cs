@@ -19,8 +19,8 @@ namespace DraveRen.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RiepilogoPage : ContentPage
     {
-        private const string PosizioneMagazzino = "37a4555f-b60c-458e-8910-d14dc9b7b6ed";
-        private const string PosizioneUsato = "d2f6d310-1930-48b4-8a3a-3990072a05df6";
+        private const string PosizioneMagazzino = AppManager.GUI_MAGAZZINO;
+        private const string PosizioneUsato = AppManager.GUI_USATO;
 
         public PagerViewModel<Stock> viewModel { get; set; } = new PagerViewModel<Stock>();
         public PagerViewModel<Stock> viewPrint { get; set; } = new PagerViewModel<Stock>();

@@ -29,7 +29,7 @@ namespace DraveRen.Views
             });
             // The query is deferred, so static Codice is read at enumeration. Only item codes are
             // trimmed, not Codice.
-            ItemsListView.ItemsSource = AppManager.StockAttrezzi.Items.Where(o => o.Codice.Trim() == Codice && o.Posizione != "37a4555f-b60c-458e-8910-d14dc9b7b6ed");
+            ItemsListView.ItemsSource = AppManager.StockAttrezzi.Items.Where(o => o.Codice.Trim() == Codice && o.Posizione != AppManager.GUI_MAGAZZINO);
 
         }
     }

@@ -32,7 +32,7 @@ namespace DraveRen.Views
                 Selezionato?.Invoke(this, arti);
 
             });
-            ItemsListView.ItemsSource = AppManager.Stock.Items.Where(o => o.Codice.Trim() == Codice && o.Posizione != "37a4555f-b60c-458e-8910-d14dc9b7b6ed" && o.Posizione != "d2f6d310-1930-48b4-8a3a-3990072a05df6" && o.Quanto > 0);
+            ItemsListView.ItemsSource = AppManager.Stock.Items.Where(o => o.Codice.Trim() == Codice && o.Posizione != AppManager.GUI_MAGAZZINO && o.Posizione != AppManager.GUI_USATO && o.Quanto > 0);
 
 
 

@@ -185,7 +185,7 @@ namespace DraveRen.Views
                         var bolletta = new Spostamento()
                         {
                             Da = AppManager.Dipendenti.Items.FirstOrDefault(o => o.Id == magazzino),
-                            Verso = new Cliente(){Id = "37a4555f-b60c-458e-8910-d14dc9b7b6ed", Nome="Magazzino"},
+                            Verso = new Cliente(){Id = AppManager.GUI_MAGAZZINO, Nome="Magazzino"},
                             Data = DateTime.Now,
                             EseguitoDa = AppManager.Operatore
 

@@ -193,7 +193,7 @@ namespace DraveRen.Views
                     {
                         Id = Guid.NewGuid().ToString(),
                         Da = da,
-                        Verso = new Dipendente() { Id = "37a4555f-b60c-458e-8910-d14dc9b7b6ed", Nome = "Magazzino" },
+                        Verso = new Dipendente() { Id = AppManager.GUI_MAGAZZINO, Nome = "Magazzino" },
                         Data = DateTime.Now,
                         EseguitoDa = AppManager.Operatore
                     };
