@@ -269,7 +269,7 @@ namespace DraveRen.ViewModels
                             using (var csvReader = new CsvHelper.CsvReader(reader, config))
                             {
                                 // Registra la mappa personalizzata
-                                csvReader.Context.RegisterClassMap<FooMap>();
+                                csvReader.Context.RegisterClassMap<ArticoloMap>();
 
                                 var artis = csvReader.GetRecords<Articolo>();
                                 int forni = 0;

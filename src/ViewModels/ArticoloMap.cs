@@ -4,9 +4,9 @@ using DraveRen.Models;
 namespace DraveRen.ViewModels
 {
     // Mappa CSV dell'importazione articoli, per nome di intestazione; numeri vuoti = 0
-    public sealed class FooMap : ClassMap<Articolo>
+    public sealed class ArticoloMap : ClassMap<Articolo>
     {
-        public FooMap()
+        public ArticoloMap()
         {
             Map(m => m.Codice).Name("Codice");
             Map(m => m.Descrizione).Name("Descrizione").Optional();
