@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DraveRen.Helpers;
 using DraveRen.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using DraveRen.Services;
 using System.Text;
-using DraveRen.Views.CellTemplate;
 using DraveRen.ViewModels;
 using Newtonsoft.Json;
 using System.Collections.ObjectModel;
