@@ -117,11 +117,10 @@ namespace DraveRen.ViewModels
         public virtual async Task OperationAdd(V item)
         {
             try {
-                V _item = item;
                 if (_info!=null)
-                    await DataStore.AddItemAsync(_item, FillFields(item, _info));
+                    await DataStore.AddItemAsync(item, FillFields(item, _info));
                 else
-                    await DataStore.AddItemAsync(_item,null);
+                    await DataStore.AddItemAsync(item,null);
                 // cerca punto di inserimento sulla griglia
                 int i = 0;
                 // Inserts before the first item that is not smaller: adding 3 to [1, 3, 5] goes to
@@ -141,19 +140,18 @@ namespace DraveRen.ViewModels
         {
             try
             {
-                V _item = item;
                 if (_info != null)
-                    await DataStore.UpdateItemAsync(_item, FillFields(item, _info));
+                    await DataStore.UpdateItemAsync(item, FillFields(item, _info));
                 else
-                    await DataStore.UpdateItemAsync(_item, null);
+                    await DataStore.UpdateItemAsync(item, null);
                 // The record is matched by Id and replaced at its old index without re-sorting. A
                 // record missing from Items is only updated in the store.
-                var e_item = Items.FirstOrDefault(arg => arg.Id == _item.Id);
+                var e_item = Items.FirstOrDefault(arg => arg.Id == item.Id);
                 if (e_item != null)
                 {
                     int index = Items.IndexOf(e_item);
                     Items.RemoveAt(index);
-                    Items.Insert(index, _item);
+                    Items.Insert(index, item);
                 }
             }
             catch (Exception ee)
@@ -165,9 +163,8 @@ namespace DraveRen.ViewModels
         public virtual async Task OperationDelete(V item)
         {
             try {
-                V _item = item;
-                await DataStore.DeleteItemAsync(_item.Id);
-                V e_item = Items.Where(arg => arg.Id == _item.Id).FirstOrDefault();
+                await DataStore.DeleteItemAsync(item.Id);
+                V e_item = Items.Where(arg => arg.Id == item.Id).FirstOrDefault();
                 if (e_item != null)
                     Items.Remove(e_item);
             } catch (Exception ee)

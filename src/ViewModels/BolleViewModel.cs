@@ -75,31 +75,31 @@ namespace DraveRen.ViewModels
             await OperationAdd(Item);
 
             var sorgente = AppManager.Stock.GetMagazzino(Item.Da.Id);
-            var destibnatario = AppManager.Stock.GetMagazzino(Item.Verso.Id);
+            var destinatario = AppManager.Stock.GetMagazzino(Item.Verso.Id);
             // scaling stock
             foreach (var stock in Item.Stocks)
             {
                 // Lines are matched by Codice only; a code missing at the source is not
                 // subtracted, so it adds stock without reducing any.
-                Stock gig = sorgente.FirstOrDefault(o => o.Codice == stock.Codice);
-                if (gig != null)
+                Stock giacenza = sorgente.FirstOrDefault(o => o.Codice == stock.Codice);
+                if (giacenza != null)
                 {
                     // Nothing stops Pezzi going below zero, for example 3 on hand minus 5 moved
                     // leaves -2.
-                    gig.Pezzi -= stock.Pezzi;
-                    gig.UltimoSpostamento = DateTime.Now;
-                    await AppManager.Stock.OperationEdit(gig);
+                    giacenza.Pezzi -= stock.Pezzi;
+                    giacenza.UltimoSpostamento = DateTime.Now;
+                    await AppManager.Stock.OperationEdit(giacenza);
                 }
                 // This destination id gets no merge or new row, so goods sent there only leave the
                 // source.
                 if (Item.Verso.Id != AppManager.GUI_CLIENTE) // cliente always recive new item, not aggregate
                 {
-                    gig = destibnatario.FirstOrDefault(o => o.Codice == stock.Codice);
-                    if (gig != null)
+                    giacenza = destinatario.FirstOrDefault(o => o.Codice == stock.Codice);
+                    if (giacenza != null)
                     {
-                        gig.Pezzi += stock.Pezzi;
-                        gig.UltimoSpostamento = DateTime.Now;
-                        await AppManager.Stock.OperationEdit(gig);
+                        giacenza.Pezzi += stock.Pezzi;
+                        giacenza.UltimoSpostamento = DateTime.Now;
+                        await AppManager.Stock.OperationEdit(giacenza);
                     }
                     else
                     {

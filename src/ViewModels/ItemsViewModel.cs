@@ -281,63 +281,63 @@ namespace DraveRen.ViewModels
                                     // create nor update an item.
                                     if (articolo.Quanto == 0) continue;
                                     articolo.Codice = articolo.Codice.Trim();
-                                    Articolo pippo = AppManager.Articoli.Items.FirstOrDefault(o => o.Codice == articolo.Codice);
-                                    if (pippo == null)
+                                    Articolo anagrafica = AppManager.Articoli.Items.FirstOrDefault(o => o.Codice == articolo.Codice);
+                                    if (anagrafica == null)
                                     {
                                         articolo.Id = Guid.NewGuid().ToString();
-                                        pippo = articolo;
+                                        anagrafica = articolo;
                                         // New items always take the supplier at index 0, since forni
                                         // is never changed; with no suppliers they get none.
-                                        pippo.Idfornitore = AppManager.Fornitori.Items.ElementAtOrDefault(forni)?.Id;
-                                        pippo.Fornitore = AppManager.Fornitori.Items.ElementAtOrDefault(forni)?.Nome;
-                                        pippo.CodiceCorrelato = pippo.Codice;
-                                        await AppManager.Articoli.OperationAdd(pippo);
+                                        anagrafica.Idfornitore = AppManager.Fornitori.Items.ElementAtOrDefault(forni)?.Id;
+                                        anagrafica.Fornitore = AppManager.Fornitori.Items.ElementAtOrDefault(forni)?.Nome;
+                                        anagrafica.CodiceCorrelato = anagrafica.Codice;
+                                        await AppManager.Articoli.OperationAdd(anagrafica);
                                     }
                                     else
                                     {
-                                        if (!string.IsNullOrEmpty(articolo.Descrizione)) pippo.Descrizione = articolo.Descrizione;
+                                        if (!string.IsNullOrEmpty(articolo.Descrizione)) anagrafica.Descrizione = articolo.Descrizione;
 
-                                        if (!string.IsNullOrEmpty(articolo.Ean)) pippo.Ean = articolo.Ean;
-                                        if (!string.IsNullOrEmpty(articolo.Note)) pippo.Note = articolo.Note;
-                                        if (!string.IsNullOrEmpty(articolo.Scaffale)) pippo.Scaffale = articolo.Scaffale;
-                                        if (!string.IsNullOrEmpty(articolo.ScaffaleUsato)) pippo.ScaffaleUsato = articolo.ScaffaleUsato;
-                                        if (articolo.Prezzo > 0.0m) pippo.Prezzo = articolo.Prezzo;
+                                        if (!string.IsNullOrEmpty(articolo.Ean)) anagrafica.Ean = articolo.Ean;
+                                        if (!string.IsNullOrEmpty(articolo.Note)) anagrafica.Note = articolo.Note;
+                                        if (!string.IsNullOrEmpty(articolo.Scaffale)) anagrafica.Scaffale = articolo.Scaffale;
+                                        if (!string.IsNullOrEmpty(articolo.ScaffaleUsato)) anagrafica.ScaffaleUsato = articolo.ScaffaleUsato;
+                                        if (articolo.Prezzo > 0.0m) anagrafica.Prezzo = articolo.Prezzo;
                                         // Stock level and quantity are always overwritten from the
                                         // file, even when zero, unlike the text fields and price,
                                         // which are only replaced when the file gives a value.
-                                        pippo.Scorta = articolo.Scorta;
-                                        pippo.Quanto = articolo.Quanto;
-                                        articolo.Id = pippo.Id;
-                                        await AppManager.Articoli.OperationEdit(pippo);
+                                        anagrafica.Scorta = articolo.Scorta;
+                                        anagrafica.Quanto = articolo.Quanto;
+                                        articolo.Id = anagrafica.Id;
+                                        await AppManager.Articoli.OperationEdit(anagrafica);
                                     }
 
 
-                                    if (pippo.Quanto > 0)
+                                    if (anagrafica.Quanto > 0)
                                     {
                                         //cerchiamo nello store addetto
-                                        var stock = AppManager.Stock.Items.FirstOrDefault(o => o.Codice == pippo.Codice && o.Posizione == AppManager.GUI_MAGAZZINO);
+                                        var stock = AppManager.Stock.Items.FirstOrDefault(o => o.Codice == anagrafica.Codice && o.Posizione == AppManager.GUI_MAGAZZINO);
                                         // A stock entry is found by code plus this fixed position id;
                                         // when none exists a new one is built with Nuovo set, which
                                         // routes it to OperationAdd below.
                                         if (stock == null) stock = new Stock
                                         {
-                                            Codice = pippo.Codice,
-                                            CodiceCorrelato = pippo.CodiceCorrelato,
-                                            Nome = pippo.Nome,
-                                            Descrizione = pippo.Descrizione,
-                                            Ean = pippo.Ean,
+                                            Codice = anagrafica.Codice,
+                                            CodiceCorrelato = anagrafica.CodiceCorrelato,
+                                            Nome = anagrafica.Nome,
+                                            Descrizione = anagrafica.Descrizione,
+                                            Ean = anagrafica.Ean,
                                             Id = Guid.NewGuid().ToString(),
-                                            Note = pippo.Note,
+                                            Note = anagrafica.Note,
                                             Posizione = AppManager.GUI_MAGAZZINO,
-                                            Quanto = pippo.Quanto,
-                                            Prezzo = pippo.Prezzo,
-                                            Scaffale = pippo.Scaffale,
-                                            ScaffaleUsato = pippo.ScaffaleUsato,
-                                            Scorta = pippo.Scorta,
+                                            Quanto = anagrafica.Quanto,
+                                            Prezzo = anagrafica.Prezzo,
+                                            Scaffale = anagrafica.Scaffale,
+                                            ScaffaleUsato = anagrafica.ScaffaleUsato,
+                                            Scorta = anagrafica.Scorta,
                                             Nuovo = true,
-                                            Idfornitore = pippo.Idfornitore,
-                                            Fornitore = pippo.Fornitore,
-                                            Alert_15 = pippo.Alert_15
+                                            Idfornitore = anagrafica.Idfornitore,
+                                            Fornitore = anagrafica.Fornitore,
+                                            Alert_15 = anagrafica.Alert_15
                                         };
                                         if (stock.Nuovo)
                                         {
@@ -348,7 +348,7 @@ namespace DraveRen.ViewModels
                                         }
                                         else
                                         {
-                                            stock.Quanto = pippo.Quanto;
+                                            stock.Quanto = anagrafica.Quanto;
                                             await AppManager.Stock.OperationEdit(stock);
                                         }
                                     }

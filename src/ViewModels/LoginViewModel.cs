@@ -27,9 +27,9 @@ namespace DraveRen.ViewModels
             // Only the first failing check is reported, in order: network, user name, password.
             if (msg != "") { MessagingCenter.Send<Exception>(new ArgumentException(msg), "Error"); return; }
 
-            var p = await AppManager.LogIn(User, Password);
+            var autenticato = await AppManager.LogIn(User, Password);
 
-            if (!p)
+            if (!autenticato)
             {
                 MessagingCenter.Send<Exception>(new ArgumentException("Credenziali non corrette"), "Error");
                 return;

@@ -44,8 +44,7 @@ namespace DraveRen.ViewModels
         {
             // The command parameter is taken as the van id, so the new record is linked to that
             // van; a null parameter throws here.
-            string stuff = obj.ToString();
-            NewManutenzionePage.IdFurgone = stuff;
+            NewManutenzionePage.IdFurgone = obj.ToString();
             await Shell.Current.GoToAsync(nameof(NewManutenzionePage));
         }
 

@@ -70,20 +70,20 @@ namespace DraveRen.ViewModels
         public ObservableCollection<Bolla> Ordini
         {
             get {
-                IEnumerable<IGrouping<string, Ordine>> r22;
+                IEnumerable<IGrouping<string, Ordine>> gruppi;
                 // Groups keep the order in which each IdOrdine first appears in Items, which is
                 // already sorted on load.
-                r22 = Items.GroupBy(o => o.IdOrdine);
+                gruppi = Items.GroupBy(o => o.IdOrdine);
                 ObservableCollection<Bolla> bollature = new ObservableCollection<Bolla>();
 
-                foreach (var ogg in r22)
+                foreach (var gruppo in gruppi)
                 {
-                    Bolla pino = new Bolla();
+                    Bolla bolla = new Bolla();
                     // A group always has at least one element, so index 0 is valid; the note takes
                     // the date of its first order line.
-                    pino.Data = ogg.ToList()[0].Data;
-                    pino.Stocks = new ObservableCollection<Stock>(ogg);
-                    bollature.Add(pino);
+                    bolla.Data = gruppo.ToList()[0].Data;
+                    bolla.Stocks = new ObservableCollection<Stock>(gruppo);
+                    bollature.Add(bolla);
                 }
                 return bollature;
             }

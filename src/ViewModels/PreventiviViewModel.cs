@@ -53,8 +53,7 @@ namespace DraveRen.ViewModels
         /// </summary>
         protected override async void OnAddItem(object obj)
         {
-            string gino = obj.ToString();
-            NewPreventivoPage.IdOperatore = gino;
+            NewPreventivoPage.IdOperatore = obj.ToString();
             await Shell.Current.GoToAsync("NewPreventivoPage");
         }
 

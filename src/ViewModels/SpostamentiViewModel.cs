@@ -89,30 +89,30 @@ namespace DraveRen.ViewModels
             ObservableCollection<Stock> sorgente =
                 AppManager.StockAttrezzi.GetMagazzino(Item.Da.Id);
 
-            ObservableCollection<Stock> destibnatario =
+            ObservableCollection<Stock> destinatario =
                 AppManager.StockAttrezzi.GetMagazzino(Item.Verso.Id);
 
             foreach(var stock in Item.Stocks)
             {
-                Stock pippo = sorgente.FirstOrDefault((o) => o.Codice == stock.Codice);
-                if(pippo != null)
+                Stock giacenza = sorgente.FirstOrDefault((o) => o.Codice == stock.Codice);
+                if(giacenza != null)
                 {
                     // Source stock missing the code is left alone; otherwise it drops by the moved
                     // amount, e.g. 5 minus 3 leaves 2, and at zero or below the row is deleted.
-                    pippo.Quanto -= stock.Quanto;
-                    pippo.UltimoSpostamento = System.DateTime.Now;
-                    if (pippo.Quanto <= 0)
-                        await AppManager.StockAttrezzi.OperationDelete(pippo);
+                    giacenza.Quanto -= stock.Quanto;
+                    giacenza.UltimoSpostamento = System.DateTime.Now;
+                    if (giacenza.Quanto <= 0)
+                        await AppManager.StockAttrezzi.OperationDelete(giacenza);
                     else
-                        await AppManager.StockAttrezzi.OperationEdit(pippo);
+                        await AppManager.StockAttrezzi.OperationEdit(giacenza);
                 }
-                pippo = destibnatario.FirstOrDefault((o) => o.Codice == stock.Codice);
-                if (pippo != null)
+                giacenza = destinatario.FirstOrDefault((o) => o.Codice == stock.Codice);
+                if (giacenza != null)
                 {
                     // Existing destination stock grows by the moved amount, e.g. 2 plus 3 gives 5.
-                    pippo.Quanto += stock.Quanto;
-                    pippo.UltimoSpostamento = System.DateTime.Now;
-                    await AppManager.StockAttrezzi.OperationEdit(pippo);
+                    giacenza.Quanto += stock.Quanto;
+                    giacenza.UltimoSpostamento = System.DateTime.Now;
+                    await AppManager.StockAttrezzi.OperationEdit(giacenza);
                 }
                 else
                 {

@@ -63,7 +63,6 @@ namespace DraveRen.ViewModels
 
         internal async Task<List<Stock>> GetStocks(string codice)
         {
-            List<Stock> result = new List<Stock>();
 
 
             List<string> param = new List<string>();
@@ -143,7 +142,6 @@ namespace DraveRen.ViewModels
 
         internal async Task<Stock> GetStock(string codice,string magazzino)
         {
-            List<Stock> result = new List<Stock>();
 
 
             List<string> param = new List<string>();
