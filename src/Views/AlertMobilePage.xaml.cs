@@ -56,14 +56,14 @@ namespace DraveRen.Views
 
         private async void Button_Clicked(object sender, EventArgs e)
         {
-            Button bb = sender as Button;
+            Button bottone = sender as Button;
             // The button sits inside the item template, so its BindingContext is that row's
             // Richiesta.
-            Richiesta xx = bb.BindingContext as Richiesta;
-            if (xx == null) return;
-            bool pp = await DisplayAlert("Eliminazione", "Eliminare l'oggetto selezionato?", "Elimina", "Annulla");
-            if (pp)
-                await _viewModel.OperationDelete(xx);
+            Richiesta richiesta = bottone.BindingContext as Richiesta;
+            if (richiesta == null) return;
+            bool conferma = await DisplayAlert("Eliminazione", "Eliminare l'oggetto selezionato?", "Elimina", "Annulla");
+            if (conferma)
+                await _viewModel.OperationDelete(richiesta);
         }
 
         private async void ToolbarItem_Clicked(object sender, EventArgs e)

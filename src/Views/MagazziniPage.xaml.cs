@@ -113,7 +113,7 @@ namespace DraveRen.Views
         {
             // Tabs are told apart by their Title, so renaming a tab title changes which branch
             // these checks take; Stampa and Esporta tell the stock tab by its page type.
-            var gino = CurrentPage;
+            var scheda = CurrentPage;
             if (sender == nuovo)
             {
                 if (!AppManager.IsAdmin)
@@ -125,10 +125,10 @@ namespace DraveRen.Views
  
                     // Non-administrators never reach this branch, so for them "Nuovo" always adds
                     // a goods in/out record.
-                    if (gino.Title == "Magazzio" || gino.Title == "Riepilogo")
+                    if (scheda.Title == "Magazzio" || scheda.Title == "Riepilogo")
                         AppManager.Stock.AddItemCommand.Execute(null);
                     else
-                    if (gino.Title == "Usato")
+                    if (scheda.Title == "Usato")
                         AppManager.Stock.AddItemCommand.Execute(null);
                     else
                         AppManager.Bolle.AddItemCommand.Execute(null);
@@ -137,7 +137,7 @@ namespace DraveRen.Views
             }
             if(sender == aggiorna)
             {
-                if (gino.Title == "Carico/Scarico")
+                if (scheda.Title == "Carico/Scarico")
                 {
                     AppManager.Bolle.LoadItemsCommand.Execute(null);
                 }
@@ -149,7 +149,7 @@ namespace DraveRen.Views
             }
             if (sender == print)
             {
-                if (gino is StockPage)
+                if (scheda is StockPage)
                 {
                     if (esterni != null)
                          esterni.Stampa();
@@ -172,7 +172,7 @@ namespace DraveRen.Views
 
                 // On a tab other than the stock one, export is forwarded only to the desktop
                 // summary page; on Android nothing happens.
-                if (gino is StockPage)
+                if (scheda is StockPage)
                 {
                     if (esterni != null)
                         esterni.EsportaCSV();
@@ -310,9 +310,9 @@ namespace DraveRen.Views
                 {
                     ScaricaOrdinePage.Dati = AppManager.Ordini.Items.Where(o => o.IdOrdine == id);
                     await Shell.Current.GoToAsync(nameof(ScaricaOrdinePage));
-                    var aa = CurrentPage as StockPage;
-                    if(aa!=null && aa.Title == "Magazzino")
-                        aa.Aggiorna();
+                    var schedaStock = CurrentPage as StockPage;
+                    if(schedaStock!=null && schedaStock.Title == "Magazzino")
+                        schedaStock.Aggiorna();
                 }
                 else
                     await Shell.Current.DisplayAlert("Importa Ordine", "L'ordine non contiene dati importabili", "OK");

@@ -51,16 +51,16 @@ namespace DraveRen.Views
                 StockAttrezziPage esterni = new StockAttrezziPage(null);
                 esterni.Title = "Esterni";
                 Children.Add(esterni);
-                SpostamentiPage bp = new SpostamentiPage();
-                bp.Title = "Movimenti";
-                Children.Add(bp);
+                SpostamentiPage movimenti = new SpostamentiPage();
+                movimenti.Title = "Movimenti";
+                Children.Add(movimenti);
             }
             else
             {
                 // The logged-in technician, as on the other warehouse page.
-                var cc = AppManager.CurrentDipendente;
-                StockAttrezziPage esterni = new StockAttrezziPage(cc.Id);
-                esterni.Title =cc.NomeCognome;
+                var dipendente = AppManager.CurrentDipendente;
+                StockAttrezziPage esterni = new StockAttrezziPage(dipendente.Id);
+                esterni.Title =dipendente.NomeCognome;
                 Children.Add(esterni);
                 ToolbarItems.Remove(nuovo);
 
@@ -85,10 +85,10 @@ namespace DraveRen.Views
 
         private void aggiorna_Clicked(object sender, EventArgs e)
         {
-            var gino = CurrentPage;
+            var pagina = CurrentPage;
             // Tabs are told apart by Title; only "Movimenti" reloads movements, every other tab
             // reloads tool stock.
-            if (gino.Title == "Movimenti")
+            if (pagina.Title == "Movimenti")
             {
                 AppManager.Spostamenti.LoadItemsCommand.Execute(null);
             }

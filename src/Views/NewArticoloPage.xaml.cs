@@ -53,9 +53,9 @@ namespace DraveRen.Views
             // assigns that supplier.
             if (AppManager.Fornitori.Items.Count > 0)
             {
-                Fornitore gino = AppManager.Fornitori.Items.FirstOrDefault(o => o.Id == Item.Idfornitore);
-                if (gino != null)
-                    fornitori.SelectedIndex = AppManager.Fornitori.Items.IndexOf(gino);
+                Fornitore fornitore = AppManager.Fornitori.Items.FirstOrDefault(o => o.Id == Item.Idfornitore);
+                if (fornitore != null)
+                    fornitori.SelectedIndex = AppManager.Fornitori.Items.IndexOf(fornitore);
                 else
                     fornitori.SelectedIndex = 0;
             }
@@ -78,19 +78,19 @@ namespace DraveRen.Views
             if (string.IsNullOrEmpty(Item?.Codice))
                 return;
 
-            var egino = await AppManager.Stock.GetDisponibilita(Item.Codice);
+            var disponibilita = await AppManager.Stock.GetDisponibilita(Item.Codice);
 
-            var chini = egino.FirstOrDefault(o => o.Posizione== AppManager.GUI_MAGAZZINO);
+            var riga = disponibilita.FirstOrDefault(o => o.Posizione== AppManager.GUI_MAGAZZINO);
 
-            if (chini != null)
-                mago.Text = chini.Pezzi.ToString();
+            if (riga != null)
+                mago.Text = riga.Pezzi.ToString();
             else
                 mago.Text = "0";
 
-            chini = egino.FirstOrDefault(o => o.Posizione == AppManager.GUI_USATO);
+            riga = disponibilita.FirstOrDefault(o => o.Posizione == AppManager.GUI_USATO);
 
-            if (chini != null)
-                usato.Text = chini.Pezzi.ToString();
+            if (riga != null)
+                usato.Text = riga.Pezzi.ToString();
             else
                 usato.Text = "0";
 
@@ -115,25 +115,25 @@ namespace DraveRen.Views
 
                 for (int i = 0; i < lista.Count; i++)
                 {
-                    var egi = lista[i];
-                    var art = AppManager.Articoli.Items.FirstOrDefault(o => o.Codice == egi.Codice);
+                    var riga = lista[i];
+                    var art = AppManager.Articoli.Items.FirstOrDefault(o => o.Codice == riga.Codice);
 
                     if (art == null)
                         continue;
 
-                    egi.Descrizione = art.Descrizione;
-                    egi.CodiceCorrelato = art.CodiceCorrelato;
-                    egi.Ean = art.Ean;
-                    egi.Fornitore = art.Fornitore;
-                    egi.Idfornitore = art.Idfornitore;
-                    egi.Nome = art.Nome;
-                    egi.Note = art.Note;
-                    egi.Prezzo = art.Prezzo;
-                    egi.Scaffale = art.Scaffale;
-                    egi.ScaffaleUsato = art.ScaffaleUsato;
-                    egi.Scorta = art.Scorta;
-                    egi.Alert_15 = art.Alert_15;
-                    await AppManager.Stock.OperationEdit(egi);
+                    riga.Descrizione = art.Descrizione;
+                    riga.CodiceCorrelato = art.CodiceCorrelato;
+                    riga.Ean = art.Ean;
+                    riga.Fornitore = art.Fornitore;
+                    riga.Idfornitore = art.Idfornitore;
+                    riga.Nome = art.Nome;
+                    riga.Note = art.Note;
+                    riga.Prezzo = art.Prezzo;
+                    riga.Scaffale = art.Scaffale;
+                    riga.ScaffaleUsato = art.ScaffaleUsato;
+                    riga.Scorta = art.Scorta;
+                    riga.Alert_15 = art.Alert_15;
+                    await AppManager.Stock.OperationEdit(riga);
                     System.Diagnostics.Debug.WriteLine(i);
                 }
                 return;
@@ -166,12 +166,12 @@ namespace DraveRen.Views
                     return;
                 }
 
-                Fornitore selaz = fornitori.SelectedItem as Fornitore;
+                Fornitore fornitore = fornitori.SelectedItem as Fornitore;
 
-                if (selaz != null)
+                if (fornitore != null)
                 {
-                    Item.Idfornitore = selaz.Id;
-                    Item.Fornitore = selaz.Nome;
+                    Item.Idfornitore = fornitore.Id;
+                    Item.Fornitore = fornitore.Nome;
                 }
 
                 // The code is trimmed only after validation and the related-code check. That check
@@ -190,8 +190,8 @@ namespace DraveRen.Views
 
                 // Text that does not parse gives 0, which counts as "no quantity". Existing rows
                 // are still overwritten with 0.
-                int.TryParse(mago.Text, out int regolo);
-                int.TryParse(usato.Text, out int pregolo);
+                int.TryParse(mago.Text, out int quantitaMagazzino);
+                int.TryParse(usato.Text, out int quantitaUsato);
 
                 // Every stock row carrying this code, in any store, receives the article's current
                 // fields so that they stay in step.
@@ -201,60 +201,60 @@ namespace DraveRen.Views
 
                 for (int i = 0; i < tutti.Count; i++)
                 {
-                    var egi = tutti[i];
-                    egi.Descrizione = Item.Descrizione;
-                    egi.CodiceCorrelato = Item.CodiceCorrelato;
-                    egi.Ean = Item.Ean;
-                    egi.Fornitore = Item.Fornitore;
-                    egi.Idfornitore = Item.Idfornitore;
-                    egi.Nome = Item.Nome;
-                    egi.Note = Item.Note;
-                    egi.Prezzo = Item.Prezzo;
-                    egi.Scaffale = Item.Scaffale;
-                    egi.ScaffaleUsato = Item.ScaffaleUsato;
-                    egi.Scorta = Item.Scorta;
-                    egi.Alert_15 = Item.Alert_15;
-                    egi.Kit = Item.Kit;
-                    egi.NumeroPerKit = Item.NumeroPerKit;
-                    egi.UpdateUrl(Item.Url1, Item.Url2, Item.Url3);
+                    var riga = tutti[i];
+                    riga.Descrizione = Item.Descrizione;
+                    riga.CodiceCorrelato = Item.CodiceCorrelato;
+                    riga.Ean = Item.Ean;
+                    riga.Fornitore = Item.Fornitore;
+                    riga.Idfornitore = Item.Idfornitore;
+                    riga.Nome = Item.Nome;
+                    riga.Note = Item.Note;
+                    riga.Prezzo = Item.Prezzo;
+                    riga.Scaffale = Item.Scaffale;
+                    riga.ScaffaleUsato = Item.ScaffaleUsato;
+                    riga.Scorta = Item.Scorta;
+                    riga.Alert_15 = Item.Alert_15;
+                    riga.Kit = Item.Kit;
+                    riga.NumeroPerKit = Item.NumeroPerKit;
+                    riga.UpdateUrl(Item.Url1, Item.Url2, Item.Url3);
 
                     //nel kit lasciamo inalterato la quantità, si inserisce nel numero per kit
-                    if (egi.Posizione == AppManager.GUI_MAGAZZINO)
+                    if (riga.Posizione == AppManager.GUI_MAGAZZINO)
                     {
                         // For a kit, the typed number goes into Pezzi and Quanto is left as it
                         // was. For a normal article, Pezzi is reset to 0 and the typed number
                         // becomes Quanto.
-                        if (!egi.Kit)
+                        if (!riga.Kit)
                         {
-                            egi.Pezzi = 0;
-                            egi.Quanto = regolo;
+                            riga.Pezzi = 0;
+                            riga.Quanto = quantitaMagazzino;
                         }
                         else
-                            egi.Pezzi = regolo;
+                            riga.Pezzi = quantitaMagazzino;
                         // This flag records that a main-store row already exists, so no duplicate
                         // row is added after the loop.
                         maga = true;
                     }
 
-                    if (egi.Posizione == AppManager.GUI_USATO)
+                    if (riga.Posizione == AppManager.GUI_USATO)
                     {
-                        if (!egi.Kit)
+                        if (!riga.Kit)
                         {
-                            egi.Pezzi = 0;
-                            egi.Quanto = pregolo;
+                            riga.Pezzi = 0;
+                            riga.Quanto = quantitaUsato;
                         }
                         else
-                            egi.Pezzi = pregolo;
+                            riga.Pezzi = quantitaUsato;
 
                         usa = true;
                     }
 
-                    await AppManager.Stock.OperationEdit(egi);
+                    await AppManager.Stock.OperationEdit(riga);
                 }
 
                 // A main-store row is created only when none was found and the typed quantity is
                 // above zero. A zero or unparsable entry adds nothing.
-                if (!maga && regolo > 0)
+                if (!maga && quantitaMagazzino > 0)
                 {
                     Stock stock = new Stock
                     {
@@ -268,7 +268,7 @@ namespace DraveRen.Views
                         Posizione = AppManager.GUI_MAGAZZINO,
                         Kit = Item.Kit,
                         NumeroPerKit = Item.NumeroPerKit,
-                        Quanto = regolo,
+                        Quanto = quantitaMagazzino,
                         Prezzo = Item.Prezzo,
                         Scaffale = Item.Scaffale,
                         ScaffaleUsato = Item.ScaffaleUsato,
@@ -285,12 +285,12 @@ namespace DraveRen.Views
                     // This follows the same kit rule as the loop: a kit stores the count in Pezzi
                     // as well. A normal article keeps only Quanto.
                     if (Item.Kit)
-                        stock.Pezzi = regolo;
+                        stock.Pezzi = quantitaMagazzino;
 
                     await AppManager.Stock.OperationAdd(stock);
                 }
 
-                if (!usa && pregolo > 0)
+                if (!usa && quantitaUsato > 0)
                 {
                     Stock stock = new Stock
                     {
@@ -304,7 +304,7 @@ namespace DraveRen.Views
                         Posizione = AppManager.GUI_USATO,
                         Kit = Item.Kit,
                         NumeroPerKit = Item.NumeroPerKit,
-                        Quanto = pregolo,
+                        Quanto = quantitaUsato,
                         Prezzo = Item.Prezzo,
                         Scaffale = Item.Scaffale,
                         ScaffaleUsato = Item.ScaffaleUsato,
@@ -319,7 +319,7 @@ namespace DraveRen.Views
                     };
 
                     if (Item.Kit)
-                        stock.Pezzi = pregolo;
+                        stock.Pezzi = quantitaUsato;
 
                     await AppManager.Stock.OperationAdd(stock);
                 }
@@ -376,9 +376,9 @@ namespace DraveRen.Views
         {
             //cambiare codice
 
-            var  gino= await DisplayAlert("Cambio codice", "Sostituire il codice attuale con un altro codice per tutti gli articoli in magazzino?", "Si", "No");
+            var  conferma= await DisplayAlert("Cambio codice", "Sostituire il codice attuale con un altro codice per tutti gli articoli in magazzino?", "Si", "No");
 
-            if (gino)
+            if (conferma)
             {
                 // An empty or cancelled prompt leaves the code unchanged.
                 string rep = await DisplayPromptAsync("Nuovo Codice", "Fornire il nuovo codice", "OK", "Cancel", null, -1, null, "");

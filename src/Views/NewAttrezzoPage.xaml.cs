@@ -136,7 +136,7 @@ namespace DraveRen.Views
                 // positive, so a 0 never creates an empty record.
                 if (!magoBool && quanto > 0)
                 {
-                    var mago1 = new Stock()
+                    var stock = new Stock()
                     {
                         Codice = Item.Codice,
                         CodiceCorrelato = Item.CodiceCorrelato,
@@ -156,7 +156,7 @@ namespace DraveRen.Views
                         Fornitore = Item.Fornitore,
                         Alert_15 = Item.Alert_15
                     };
-                    await AppManager.StockAttrezzi.OperationAdd(mago1);
+                    await AppManager.StockAttrezzi.OperationAdd(stock);
                 }
                 await Navigation.PopAsync();
             }

@@ -77,8 +77,6 @@ namespace DraveRen.Views
 
         private async void save_Clicked(object sender, EventArgs e)
         {
-            ToolbarItem tb = sender as ToolbarItem;
-
             string msg = "";
 
             // Each later check overwrites msg, so only the last failing check is shown. An empty
@@ -176,10 +174,10 @@ namespace DraveRen.Views
         }
         private void SelectionPage_Selezionato(object sender, Object e)
         {
-            Stock a = e as Stock;
-            if (a != null)
+            Stock s = e as Stock;
+            if (s != null)
             {
-                codice.Text = a.Codice;
+                codice.Text = s.Codice;
 
             }
         }
@@ -257,8 +255,8 @@ namespace DraveRen.Views
 
         private async void Button_Clicked_1(object sender, EventArgs e)
         {
-            Button tt = sender as Button;
-            Stock articolo = tt.BindingContext as Stock;
+            Button bottone = sender as Button;
+            Stock articolo = bottone.BindingContext as Stock;
             if (articolo == null) return;
             bool esito = await DisplayAlert("Eliminazione", "Rimuovere l'oggetto selezionato?", "Rimuovi", "Annulla");
             if (esito) Item.Stocks.Remove(articolo);

@@ -71,7 +71,6 @@ namespace DraveRen.Views
 
         async void save_Clicked(object sender, EventArgs e)
         {
-            ToolbarItem tb = sender as ToolbarItem;
             string msg = "";
 
             if (!Item.Nuovo)
@@ -229,9 +228,9 @@ namespace DraveRen.Views
                 }
                 this.OnPropertyChanged(nameof(Item));
             }
-            catch (Exception s)
+            catch (Exception ex)
             {
-                MessagingCenter.Send<Exception>(s, "Error");
+                MessagingCenter.Send<Exception>(ex, "Error");
             }
         }
 
@@ -250,24 +249,24 @@ namespace DraveRen.Views
 
         private void LottiListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            var gg = e.SelectedItem as Stock;
-            if (gg == null) return;
+            var selezione = e.SelectedItem as Stock;
+            if (selezione == null) return;
 
             // Setting both entries reloads the item, so pressing Aggiungi replaces that line with
             // the new quantity.
-            codice.Text = gg.Codice;          
-            quanto.Text = gg.Pezzi.ToString();
+            codice.Text = selezione.Codice;          
+            quanto.Text = selezione.Pezzi.ToString();
         }
 
         private async void Button_Clicked_1(object sender, EventArgs e)
         {
-            var nn = sender as Button;
-            var ooo = nn.BindingContext as Stock;
-            if (ooo == null) return;
+            var bottone = sender as Button;
+            var articolo = bottone.BindingContext as Stock;
+            if (articolo == null) return;
 
             var ris = await DisplayAlert("Eliminazione", "Rimuovere l'oggetto selezionato?", "Rimuovi", "Annulla");
             if (ris)
-                Item.Stocks.Remove(ooo);
+                Item.Stocks.Remove(articolo);
         }
 
         private async void print_Clicked(object sender, EventArgs e)
@@ -276,17 +275,17 @@ namespace DraveRen.Views
             string temp = "<!DOCTYPE html><html><head><title>Report Spostamento del "+Item.DataOraString+ "</title ></head><body style='font-Size:0.8em;line-height:1em'><h2>Carico/scarico effettuato il "+Item.DataOraString+ "</H2><h3>eseguito da "+Item.EseguitoDa+"</H3>";
             // A customer destination is shown in green with the customer name from Cognome in
             // parentheses.
-            var s1 = Item.Verso.Id == AppManager.GUI_CLIENTE ? "<span style='color:green;'>" + Item.Verso.Nome + " (" + Item.Verso.Cognome + ") </span>" : Item.Verso.NomeCognome;
+            var destinatario = Item.Verso.Id == AppManager.GUI_CLIENTE ? "<span style='color:green;'>" + Item.Verso.Nome + " (" + Item.Verso.Cognome + ") </span>" : Item.Verso.NomeCognome;
 
             stb.Append(temp);
-            temp = $"<p>Da <strong>{Item.Da.NomeCognome}</strong> verso <b>{s1}</b></p>";
+            temp = $"<p>Da <strong>{Item.Da.NomeCognome}</strong> verso <b>{destinatario}</b></p>";
             stb.Append(temp);
             temp = "<div style='display:flex; flex-direction:row; padding: 0 24px; background:#c6c6c6;'><p style='flex:1; '>Codice</p><p style='flex:4; '>Descrizione</p><p style='flex:1; '>Quantità</p></div>";
             stb.Append(temp);
             string color = "#fff;";
-             foreach (var v in Item.Stocks)
+             foreach (var stock in Item.Stocks)
             {
-                temp = $"<div style='display:flex; flex-direction:row; padding: 0 24px; background:{color}'><p style='flex:1;'>{v.Codice}</p><p style='flex:4;'>{v.Descrizione}</p><p style='flex:1;'>{v.Pezzi}</p></div>";
+                temp = $"<div style='display:flex; flex-direction:row; padding: 0 24px; background:{color}'><p style='flex:1;'>{stock.Codice}</p><p style='flex:4;'>{stock.Descrizione}</p><p style='flex:1;'>{stock.Pezzi}</p></div>";
                 stb.Append(temp);
                 // Row backgrounds alternate between the two colors, starting with white.
                 if (color == "#fff;") color = "#f0f0f0";
@@ -294,10 +293,10 @@ namespace DraveRen.Views
             }
             stb.Append("</body></html>");
           
-            WebView w = new WebView();
-            Forms9Patch.WebViewPrintEffect.ApplyTo(w);
-            w.Source = new HtmlWebViewSource { Html = stb.ToString() };
-            await PrintAsync(w,"Carico/Scarico",Forms9Patch.FailAction.ThrowException);
+            WebView web = new WebView();
+            Forms9Patch.WebViewPrintEffect.ApplyTo(web);
+            web.Source = new HtmlWebViewSource { Html = stb.ToString() };
+            await PrintAsync(web,"Carico/Scarico",Forms9Patch.FailAction.ThrowException);
         }
     }
 }

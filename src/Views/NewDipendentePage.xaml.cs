@@ -36,10 +36,10 @@ namespace DraveRen.Views
             {
                 AppManager.Mezzi.LoadItemsCommand.Execute(null);
             }
-            List<string> targhheF = new List<string>();
-            foreach (Furgone f in AppManager.Mezzi.Items) targhheF.Add(f.Targa);
+            List<string> targheFurgoni = new List<string>();
+            foreach (Furgone f in AppManager.Mezzi.Items) targheFurgoni.Add(f.Targa);
             // The picker holds plate strings because SelectedItem binds to the string TargaMezzo.
-            targhe.ItemsSource = targhheF;
+            targhe.ItemsSource = targheFurgoni;
             BindingContext = this;
         }
         private async void ToolbarItem_Clicked(object sender, System.EventArgs e)

@@ -56,9 +56,9 @@ namespace DraveRen.Views
             {
                 // When the record's vehicle is not in the list, the first vehicle is selected, and
                 // saving moves the record to that vehicle.
-                Furgone gino = AppManager.Mezzi.Items.FirstOrDefault(o => o.Id == Item.Furgone);
-                if (gino != null)
-                    mezzi.SelectedIndex = AppManager.Mezzi.Items.IndexOf(gino);
+                Furgone mezzo = AppManager.Mezzi.Items.FirstOrDefault(o => o.Id == Item.Furgone);
+                if (mezzo != null)
+                    mezzi.SelectedIndex = AppManager.Mezzi.Items.IndexOf(mezzo);
                 else
                     mezzi.SelectedIndex = 0;
             }
@@ -90,10 +90,10 @@ namespace DraveRen.Views
                     return;
                 }
                 // The picker's selection overrides Item.Furgone only when a vehicle is selected.
-                Furgone gino = mezzi.SelectedItem as Furgone;
-                if (gino != null)
+                Furgone mezzo = mezzi.SelectedItem as Furgone;
+                if (mezzo != null)
                 {
-                    Item.Furgone = gino.Id;
+                    Item.Furgone = mezzo.Id;
                 }
 
                 if (Item.Nuovo)
@@ -112,8 +112,8 @@ namespace DraveRen.Views
             else if (tb == elimina)
             {
 
-                bool pp = await DisplayAlert("Eliminazione", "Eliminare la manutenzione?", "Elimina", "Annulla");
-                if (pp)
+                bool conferma = await DisplayAlert("Eliminazione", "Eliminare la manutenzione?", "Elimina", "Annulla");
+                if (conferma)
                 {
                     await _viewModel.OperationDelete(Item);
                     await Navigation.PopAsync();
@@ -181,15 +181,15 @@ namespace DraveRen.Views
                     {
                         try
                         {
-                            byte[] dow = await ImageService.DownloadImage(img);
-                            string[] vasco = img.Split('/');
+                            byte[] dati = await ImageService.DownloadImage(img);
+                            string[] parti = img.Split('/');
                             // The last segment of the path becomes the temp file name, so an earlier
                             // download with the same name is overwritten.
-                            string ff = Path.GetTempPath() + vasco[vasco.Length - 1];
-                            File.WriteAllBytes(ff, dow);
+                            string percorso = Path.GetTempPath() + parti[parti.Length - 1];
+                            File.WriteAllBytes(percorso, dati);
                             await Launcher.OpenAsync(new OpenFileRequest
                             {
-                                File = new ReadOnlyFile(ff)
+                                File = new ReadOnlyFile(percorso)
                             });
                         }
                         catch (Exception ex)
@@ -200,10 +200,10 @@ namespace DraveRen.Views
                     };
                     imag.GestureRecognizers.Add(tp);
                     Button imb = new Button() { ImageSource = ImageSource.FromFile("delete.png"), WidthRequest = 60, HeightRequest = 60, Padding = new Thickness(8) };
-                    imb.Clicked += async (ee, ss) =>
+                    imb.Clicked += async (sender, e) =>
                     {
-                        bool pp = await DisplayAlert("Eliminazione", "Eliminare l'oggetto selezionato?", "Elimina", "Annulla");
-                        if (pp)
+                        bool conferma = await DisplayAlert("Eliminazione", "Eliminare l'oggetto selezionato?", "Elimina", "Annulla");
+                        if (conferma)
                         {
                             // doc and img are captured for each item, so every button deletes its
                             // own entry.

@@ -67,8 +67,8 @@ namespace DraveRen.Views
             }
             else if (tb == elimina)
             {
-                bool pp = await DisplayAlert("Eliminazione", "Eliminare il preventivo?", "Elimina", "Annulla");
-                if (pp)
+                bool conferma = await DisplayAlert("Eliminazione", "Eliminare il preventivo?", "Elimina", "Annulla");
+                if (conferma)
                 {
                     await _viewModel.OperationDelete(Item);
                     await Navigation.PopAsync();
@@ -125,13 +125,13 @@ namespace DraveRen.Views
                     {
                         try
                         {
-                            byte[] dow = await ImageService.DownloadImage(img);
-                            string[] vasco = img.Split('/');
-                            string ff = Path.GetTempPath() + vasco[vasco.Length - 1];
-                            File.WriteAllBytes(ff, dow);
+                            byte[] dati = await ImageService.DownloadImage(img);
+                            string[] parti = img.Split('/');
+                            string percorso = Path.GetTempPath() + parti[parti.Length - 1];
+                            File.WriteAllBytes(percorso, dati);
                             await Launcher.OpenAsync(new OpenFileRequest
                             {
-                                File = new ReadOnlyFile(ff)
+                                File = new ReadOnlyFile(percorso)
                             });
                         }
                         catch (Exception ex)
@@ -141,10 +141,10 @@ namespace DraveRen.Views
                     };
                     imag.GestureRecognizers.Add(tp);
                     Button imb = new Button() { ImageSource = ImageSource.FromFile("delete.png"), WidthRequest = 60, HeightRequest = 60, Padding = new Thickness(8) };
-                    imb.Clicked += async (ee, ss) =>
+                    imb.Clicked += async (sender, e) =>
                     {
-                        bool pp = await DisplayAlert("Eliminazione", "Eliminare l'oggetto selezionato?", "Elimina", "Annulla");
-                        if (pp)
+                        bool conferma = await DisplayAlert("Eliminazione", "Eliminare l'oggetto selezionato?", "Elimina", "Annulla");
+                        if (conferma)
                         {
                             await AppManager.DeleteMediaPreventivo(doc.Id, img);
                             LoadBitmapCollection();

@@ -179,22 +179,22 @@ namespace DraveRen.Views
 
         private void LottiListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            var gg = e.SelectedItem as Stock;
-            if (gg == null) return;
+            var riga = e.SelectedItem as Stock;
+            if (riga == null) return;
 
-            codice.Text = gg.Codice;
-            quanto.Text = gg.Quanto.ToString();
+            codice.Text = riga.Codice;
+            quanto.Text = riga.Quanto.ToString();
         }
 
         private async void Button_Clicked_1(object sender, EventArgs e)
         {
-            var nn = sender as Button;
-            var ooo = nn.BindingContext as Stock;
-            if (ooo == null) return;
+            var bottone = sender as Button;
+            var riga = bottone.BindingContext as Stock;
+            if (riga == null) return;
 
             var ris = await DisplayAlert("Eliminazione", "Rimuovere l'oggetto selezionato?", "Rimuovi", "Annulla");
             if (ris)
-                Item.Stocks.Remove(ooo);
+                Item.Stocks.Remove(riga);
         }
 
         private async void print_Clicked(object sender, EventArgs e)

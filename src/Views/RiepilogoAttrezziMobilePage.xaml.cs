@@ -109,11 +109,11 @@ namespace DraveRen.Views
 
             if (!string.IsNullOrEmpty(searchbar1.Text))
             {
-                string fi = searchbar1.Text.ToLower();
+                string filtro = searchbar1.Text.ToLower();
                 // Matching ignores case and treats a null field as empty, so a row with no Note or
                 // Scaffale can still match on Codice or Descrizione.
-                var pluto = AppManager.StockAttrezzi.Items.AsParallel().Where(o => (o.Codice ?? "").ToLower().Contains(fi) || (o.Descrizione ?? "").ToLower().Contains(fi) || (o.Note ?? "").ToLower().Contains(fi) || (o.Scaffale ?? "").ToLower().Contains(fi));
-                dati = pluto.ToList();
+                var filtrati = AppManager.StockAttrezzi.Items.AsParallel().Where(o => (o.Codice ?? "").ToLower().Contains(filtro) || (o.Descrizione ?? "").ToLower().Contains(filtro) || (o.Note ?? "").ToLower().Contains(filtro) || (o.Scaffale ?? "").ToLower().Contains(filtro));
+                dati = filtrati.ToList();
             }
             else
             {
@@ -122,49 +122,49 @@ namespace DraveRen.Views
 
             // Only rows with Pezzi above zero count, and they are grouped by Codice so each tool
             // code yields one summary row however many locations hold it.
-            var pippo = dati.Where(o => o.Pezzi > 0).OrderBy(o => o.Codice).GroupBy(o => o.Codice);
+            var gruppi = dati.Where(o => o.Pezzi > 0).OrderBy(o => o.Codice).GroupBy(o => o.Codice);
 
-            foreach (var arti in pippo)
+            foreach (var gruppo in gruppi)
             {
 
                 // The warehouse quantity is the sum of Quanto over rows whose Posizione is the
                 // warehouse id; the same id is used as Da or Verso on every move this page
                 // records.
-                int somma = arti.Where(o => o.Posizione == AppManager.GUI_MAGAZZINO).Sum(o => o.Quanto);
-                Attrezzo kk = AppManager.Attrezzi.Items.FirstOrDefault(o => o.Codice == arti.Key);
+                int somma = gruppo.Where(o => o.Posizione == AppManager.GUI_MAGAZZINO).Sum(o => o.Quanto);
+                Attrezzo attrezzo = AppManager.Attrezzi.Items.FirstOrDefault(o => o.Codice == gruppo.Key);
 
                 // A code in stock but absent from the Attrezzi list gets no row; its code is
                 // collected and shown together in one alert once the list has been built.
-                if (kk == null)
+                if (attrezzo == null)
                 {
-                    sb.Append(arti.Key + "\r\n");
+                    sb.Append(gruppo.Key + "\r\n");
                     continue;
                 }
 
-                Stock tr = new Stock
+                Stock riga = new Stock
                 {
-                    Codice = kk.Codice,
-                    Nome = kk.Nome,
-                    Descrizione = kk.Descrizione,
+                    Codice = attrezzo.Codice,
+                    Nome = attrezzo.Nome,
+                    Descrizione = attrezzo.Descrizione,
                     Id = Guid.NewGuid().ToString(),
-                    Note = kk.Note,
+                    Note = attrezzo.Note,
                     Posizione = AppManager.GUI_MAGAZZINO,
                     Quanto = somma,
-                    Scaffale = kk.Scaffale,
-                    Scorta = kk.Scorta,
-                    Esterni = arti.Sum(o => o.Quanto) - somma,
+                    Scaffale = attrezzo.Scaffale,
+                    Scorta = attrezzo.Scorta,
+                    Esterni = gruppo.Sum(o => o.Quanto) - somma,
                     Nuovo = false,
                 };
 
                 if (AppManager.IsAdmin)
-                    tr.EsterniEnable = tr.Esterni > 0;
+                    riga.EsterniEnable = riga.Esterni > 0;
                 else
                 {
                     // A non-admin gets the technician button only when a stock row for this code
                     // is at their own position, taken from the filtered data.
-                    tr.EsterniEnable = dati.FirstOrDefault(o => o.Codice == tr.Codice && o.Posizione == AppManager.CurrentDipendente.Id) != null;
+                    riga.EsterniEnable = dati.FirstOrDefault(o => o.Codice == riga.Codice && o.Posizione == AppManager.CurrentDipendente.Id) != null;
                 }
-                viewModel.Items.Add(tr);
+                viewModel.Items.Add(riga);
             }
 
             
@@ -259,9 +259,9 @@ namespace DraveRen.Views
 
         private async void Quanto_Clicked(object sender, EventArgs e)
         {
-            var bb = sender as Button;
-            Stock xx = bb.BindingContext as Stock;
-            if (xx == null)
+            var bottone = sender as Button;
+            Stock riga = bottone.BindingContext as Stock;
+            if (riga == null)
                 return;
 
             string action = "";
@@ -274,24 +274,24 @@ namespace DraveRen.Views
             if (action == "Tecnico")
             {
                 string quanto = await DisplayPromptAsync("Spostamento verso tecnico", "Indicare la quantità", "OK", "Cancel", "Quantità", -1, Keyboard.Numeric, "1");
-                int xq = 0;
-                // Text that cannot be parsed leaves xq at 0 and a cancelled prompt gives null, so
+                int quantita = 0;
+                // Text that cannot be parsed leaves quantita at 0 and a cancelled prompt gives null, so
                 // both fail the check below and show the quantity error.
-                int.TryParse(quanto, out xq);
+                int.TryParse(quanto, out quantita);
                 // The quantity must be at least 1 and no more than what the warehouse holds for
                 // this code.
-                if (xq > 0 && xq <= xx.Quanto)
+                if (quantita > 0 && quantita <= riga.Quanto)
                 {
                     Stock sposta = new Stock
                     {
-                        Quanto = xq,
-                        Codice = xx.Codice,
-                        Nome = xx.Nome,
-                        Descrizione = xx.Descrizione,
+                        Quanto = quantita,
+                        Codice = riga.Codice,
+                        Nome = riga.Nome,
+                        Descrizione = riga.Descrizione,
                         Id = Guid.NewGuid().ToString(),
-                        Note = xx.Note,
+                        Note = riga.Note,
                         Posizione = "",
-                        Scaffale = xx.Scaffale,
+                        Scaffale = riga.Scaffale,
 
                     };
                     // The move is kept in _bolla until a technician is picked, because the
@@ -316,23 +316,23 @@ namespace DraveRen.Views
             else if (action == "Mio magazzino")
             {
                 string quanto = await DisplayPromptAsync("Spostamento verso mio magazzino", "Indicare la quantità", "OK", "Cancel", "Quantità", -1, Keyboard.Numeric, "1");
-                int xq = 0;
-                int.TryParse(quanto, out xq);
-                if (xq > 0 && xq <= xx.Quanto)
+                int quantita = 0;
+                int.TryParse(quanto, out quantita);
+                if (quantita > 0 && quantita <= riga.Quanto)
                 {
                     Stock sposta = new Stock
                     {
-                        Quanto = xq,
-                        Codice = xx.Codice,
-                        CodiceCorrelato = xx.CodiceCorrelato,
-                        Nome = xx.Nome,
-                        Descrizione = xx.Descrizione,
-                        Ean = xx.Ean,
+                        Quanto = quantita,
+                        Codice = riga.Codice,
+                        CodiceCorrelato = riga.CodiceCorrelato,
+                        Nome = riga.Nome,
+                        Descrizione = riga.Descrizione,
+                        Ean = riga.Ean,
                         Id = Guid.NewGuid().ToString(),
-                        Note = xx.Note,
+                        Note = riga.Note,
                         Posizione = "",
-                        Scaffale = xx.Scaffale,
-                        Scorta = xx.Scorta
+                        Scaffale = riga.Scaffale,
+                        Scorta = riga.Scorta
                     };
                     _bolla = new Spostamento
                     {
@@ -389,15 +389,15 @@ namespace DraveRen.Views
 
         private async void Esterni_Clicked(object sender, EventArgs e)
         {
-            var bb = sender as Button;
-            Stock xx = bb.BindingContext as Stock;
-            if (xx == null)
+            var bottone = sender as Button;
+            Stock riga = bottone.BindingContext as Stock;
+            if (riga == null)
                 return;
 
             if (AppManager.IsAdmin)
             {
 
-                SelectDipeStockAttrezziPage.Codice = xx.Codice;
+                SelectDipeStockAttrezziPage.Codice = riga.Codice;
                 await Navigation.PushAsync(new SelectDipeStockAttrezziPage());
                 SelectDipeStockAttrezziPage.Selezionato -= SelectDipeStockPage_Selezionato;
                 SelectDipeStockAttrezziPage.Selezionato += SelectDipeStockPage_Selezionato;
@@ -408,8 +408,8 @@ namespace DraveRen.Views
 
                 // A non-admin always moves from their own stock row for this code, not from the
                 // summary row, so the limit below is their own quantity.
-                xx = AppManager.StockAttrezzi.Items.FirstOrDefault(o => o.Codice == xx.Codice && o.Posizione == AppManager.CurrentDipendente.Id);
-                if (xx == null)
+                riga = AppManager.StockAttrezzi.Items.FirstOrDefault(o => o.Codice == riga.Codice && o.Posizione == AppManager.CurrentDipendente.Id);
+                if (riga == null)
                     return;
 
 
@@ -420,20 +420,20 @@ namespace DraveRen.Views
                 if (action == "Magazzino")
                 {
                     string quanto = await DisplayPromptAsync("Spostamento verso magazzino", "Indicare la quantità", "OK", "Cancel", "Quantità", -1, Keyboard.Numeric, "1");
-                    int xq = 0;
-                    int.TryParse(quanto, out xq);
-                    if (xq > 0 && xq <= xx.Quanto)
+                    int quantita = 0;
+                    int.TryParse(quanto, out quantita);
+                    if (quantita > 0 && quantita <= riga.Quanto)
                     {
                         Stock sposta = new Stock
                         {
-                            Quanto = xq,
-                            Codice = xx.Codice,
-                            Nome = xx.Nome,
-                            Descrizione = xx.Descrizione,
+                            Quanto = quantita,
+                            Codice = riga.Codice,
+                            Nome = riga.Nome,
+                            Descrizione = riga.Descrizione,
                             Id = Guid.NewGuid().ToString(),
-                            Note = xx.Note,
+                            Note = riga.Note,
                             Posizione = "",
-                            Scaffale = xx.Scaffale,
+                            Scaffale = riga.Scaffale,
 
                         };
                         Spostamento bolletta = new Spostamento
@@ -455,23 +455,23 @@ namespace DraveRen.Views
                 else if (action == "Tecnico")
                 {
                     string quanto = await DisplayPromptAsync("Spostamento verso tecnico", "Indicare la quantità", "OK", "Cancel", "Quantità", -1, Keyboard.Numeric, "1");
-                    int xq = 0;
-                    int.TryParse(quanto, out xq);
-                    if (xq > 0 && xq <= xx.Quanto)
+                    int quantita = 0;
+                    int.TryParse(quanto, out quantita);
+                    if (quantita > 0 && quantita <= riga.Quanto)
                     {
                         Stock sposta = new Stock
                         {
-                            Quanto = xq,
-                            Codice = xx.Codice,
-                            CodiceCorrelato = xx.CodiceCorrelato,
-                            Nome = xx.Nome,
-                            Descrizione = xx.Descrizione,
-                            Ean = xx.Ean,
+                            Quanto = quantita,
+                            Codice = riga.Codice,
+                            CodiceCorrelato = riga.CodiceCorrelato,
+                            Nome = riga.Nome,
+                            Descrizione = riga.Descrizione,
+                            Ean = riga.Ean,
                             Id = Guid.NewGuid().ToString(),
-                            Note = xx.Note,
+                            Note = riga.Note,
                             Posizione = "",
-                            Scaffale = xx.Scaffale,
-                            Scorta = xx.Scorta
+                            Scaffale = riga.Scaffale,
+                            Scorta = riga.Scorta
                         };
                         _bolla = new Spostamento
                         {
@@ -502,13 +502,13 @@ namespace DraveRen.Views
             // The one-second wait lets the selection page close before an action sheet is shown on
             // this page.
             await System.Threading.Tasks.Task.Delay(1000);
-            Stock xx = e as Stock;
-            if (xx == null)
+            Stock riga = e as Stock;
+            if (riga == null)
                 return;
 
             // The technician who holds the stock is found from its Posizione; with no match
             // nothing is moved.
-            Dipendente dipe = AppManager.Dipendenti.Items.FirstOrDefault(o => o.Id == xx.Posizione);
+            Dipendente dipe = AppManager.Dipendenti.Items.FirstOrDefault(o => o.Id == riga.Posizione);
 
             if (dipe == null)
                 return;
@@ -519,22 +519,22 @@ namespace DraveRen.Views
             if (action == "Magazzino")
             {
                 string quanto = await DisplayPromptAsync("Spostamento verso magazzino", "Indicare la quantità", "OK", "Cancel", "Quantità", -1, Keyboard.Numeric, "1");
-                int xq = 0;
-                int.TryParse(quanto, out xq);
+                int quantita = 0;
+                int.TryParse(quanto, out quantita);
                 // The limit is the quantity held by that technician, taken from the selected stock
                 // row.
-                if (xq > 0 && xq <= xx.Quanto)
+                if (quantita > 0 && quantita <= riga.Quanto)
                 {
                     Stock sposta = new Stock
                     {
-                        Quanto = xq,
-                        Codice = xx.Codice,
-                        Nome = xx.Nome,
-                        Descrizione = xx.Descrizione,
+                        Quanto = quantita,
+                        Codice = riga.Codice,
+                        Nome = riga.Nome,
+                        Descrizione = riga.Descrizione,
                         Id = Guid.NewGuid().ToString(),
-                        Note = xx.Note,
+                        Note = riga.Note,
                         Posizione = "",
-                        Scaffale = xx.Scaffale,
+                        Scaffale = riga.Scaffale,
 
                     };
                     Spostamento bolletta = new Spostamento
@@ -556,20 +556,20 @@ namespace DraveRen.Views
             else if (action == "Tecnico")
             {
                 string quanto = await DisplayPromptAsync("Spostamento verso tecnico", "Indicare la quantità", "OK", "Cancel", "Quantità", -1, Keyboard.Numeric, "1");
-                int xq = 0;
-                int.TryParse(quanto, out xq);
-                if (xq > 0 && xq <= xx.Quanto)
+                int quantita = 0;
+                int.TryParse(quanto, out quantita);
+                if (quantita > 0 && quantita <= riga.Quanto)
                 {
                     Stock sposta = new Stock
                     {
-                        Quanto = xq,
-                        Codice = xx.Codice,
-                        Nome = xx.Nome,
-                        Descrizione = xx.Descrizione,
+                        Quanto = quantita,
+                        Codice = riga.Codice,
+                        Nome = riga.Nome,
+                        Descrizione = riga.Descrizione,
                         Id = Guid.NewGuid().ToString(),
-                        Note = xx.Note,
+                        Note = riga.Note,
                         Posizione = "",
-                        Scaffale = xx.Scaffale,
+                        Scaffale = riga.Scaffale,
 
                     };
                     _bolla = new Spostamento

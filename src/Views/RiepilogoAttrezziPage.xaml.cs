@@ -115,9 +115,9 @@ namespace DraveRen.Views
             // empty, so it never matches and never throws.
             if (!string.IsNullOrEmpty(searchbar1.Text))
             {
-                var fi = searchbar1.Text.ToLower();
-                var pluto = AppManager.StockAttrezzi.Items.AsParallel().Where(o => (o.Codice ?? "").ToLower().Contains(fi) || (o.Descrizione ?? "").ToLower().Contains(fi) || (o.Note ?? "").ToLower().Contains(fi) || (o.Scaffale ?? "").ToLower().Contains(fi));
-                dati = pluto.ToList();
+                var filtro = searchbar1.Text.ToLower();
+                var filtrati = AppManager.StockAttrezzi.Items.AsParallel().Where(o => (o.Codice ?? "").ToLower().Contains(filtro) || (o.Descrizione ?? "").ToLower().Contains(filtro) || (o.Note ?? "").ToLower().Contains(filtro) || (o.Scaffale ?? "").ToLower().Contains(filtro));
+                dati = filtrati.ToList();
             }
             else
                 dati = AppManager.StockAttrezzi.Items.ToList();
@@ -126,49 +126,49 @@ namespace DraveRen.Views
             // keeps the order in which keys first appear, so groups come out ordered by Codice. It
             // also restores an order after the AsParallel filter, which does not keep one. Each
             // group holds every stock row of one code, across all positions.
-            var pippo = dati.Where(o => o.Pezzi >= 0).OrderBy(o=>o.Codice).GroupBy(o => o.Codice);
-            foreach (var arti in pippo)
+            var gruppi = dati.Where(o => o.Pezzi >= 0).OrderBy(o=>o.Codice).GroupBy(o => o.Codice);
+            foreach (var gruppo in gruppi)
             {
                 // Quanto is the total held at the warehouse position id, the same id used for the
                 // "Magazzino" party in transfers. Esterni is the rest. For example, rows of 5 at
                 // the warehouse, 2 with one technician and 3 with another give Quanto 5 and
                 // Esterni 5.
-                var somma = arti.Where(o => o.Posizione == AppManager.GUI_MAGAZZINO).Sum(o => o.Quanto);
-                var dritto = AppManager.Attrezzi.Items.FirstOrDefault(o => o.Codice == arti.Key);
+                var somma = gruppo.Where(o => o.Posizione == AppManager.GUI_MAGAZZINO).Sum(o => o.Quanto);
+                var attrezzo = AppManager.Attrezzi.Items.FirstOrDefault(o => o.Codice == gruppo.Key);
                 // Codes that have stock but no entry in Attrezzi are not listed. They are
                 // collected and shown in one alert after the page is synced.
-                if (dritto == null)
+                if (attrezzo == null)
                 {
-                    sb.Append(arti.Key + "\r\n");
+                    sb.Append(gruppo.Key + "\r\n");
                 }
                 else
                 {
                     // This is a summary row built for display. It gets a new Guid on every
                     // rebuild, so its Id does not match any stored stock row.
-                    Stock pippo1 = new Stock
+                    Stock riga = new Stock
                     {
-                        Codice = dritto.Codice,
-                        Nome = dritto.Nome,
-                        Descrizione = dritto.Descrizione,
+                        Codice = attrezzo.Codice,
+                        Nome = attrezzo.Nome,
+                        Descrizione = attrezzo.Descrizione,
                         Id = Guid.NewGuid().ToString(),
-                        Note = dritto.Note,
+                        Note = attrezzo.Note,
                         Posizione = AppManager.GUI_MAGAZZINO,
                         Quanto = somma,
-                        Scaffale = dritto.Scaffale,
-                        Scorta = dritto.Scorta,
-                        Esterni = arti.Sum(o => o.Quanto) - somma,
+                        Scaffale = attrezzo.Scaffale,
+                        Scorta = attrezzo.Scorta,
+                        Esterni = gruppo.Sum(o => o.Quanto) - somma,
                         Nuovo = false
                     };
                     // Admins get the Esterni button only when something is out. Other users get it
                     // only when the current employee holds a row of this code in the filtered
                     // data.
                     if (AppManager.IsAdmin)
-                        pippo1.EsterniEnable = pippo1.Esterni > 0;
+                        riga.EsterniEnable = riga.Esterni > 0;
                     else
                     {
-                        pippo1.EsterniEnable = dati.FirstOrDefault(o => o.Codice == pippo1.Codice && o.Posizione == AppManager.CurrentDipendente.Id) != null;
+                        riga.EsterniEnable = dati.FirstOrDefault(o => o.Codice == riga.Codice && o.Posizione == AppManager.CurrentDipendente.Id) != null;
                     }
-                    viewModel.Items.Add(pippo1);
+                    viewModel.Items.Add(riga);
                 }
             }
 
@@ -257,9 +257,9 @@ namespace DraveRen.Views
 
         private async void Quanto_Clicked(object sender, EventArgs e)
         {
-            Button bb = sender as Button;
-            Stock xx = bb.BindingContext as Stock;
-            if (xx == null)
+            Button bottone = sender as Button;
+            Stock riga = bottone.BindingContext as Stock;
+            if (riga == null)
                 return;
             string action = "";
             // The destination depends only on the role. Admins move items from the warehouse to a
@@ -271,24 +271,24 @@ namespace DraveRen.Views
             if (action == "Tecnico")
             {
                 var quanto = await DisplayPromptAsync("Spostamento verso tecnico", "Indicare la quantità", "OK", "Cancel", "Quantità", keyboard: Keyboard.Numeric, initialValue: "1");
-                int xq = 0;
-                // A cancelled prompt or non-numeric text leaves xq at 0, so it is rejected. The
+                int quantita = 0;
+                // A cancelled prompt or non-numeric text leaves quantita at 0, so it is rejected. The
                 // upper bound is the warehouse quantity on the summary row.
-                int.TryParse(quanto, out xq);
-                if (xq > 0 && xq <= xx.Quanto)
+                int.TryParse(quanto, out quantita);
+                if (quantita > 0 && quantita <= riga.Quanto)
                 {
                     // The moved line carries an empty Posizione. Source and destination are
                     // recorded on the Spostamento.
                     Stock sposta = new Stock
                     {
-                        Quanto = xq,
-                        Codice = xx.Codice,
-                        Nome = xx.Nome,
-                        Descrizione = xx.Descrizione,
+                        Quanto = quantita,
+                        Codice = riga.Codice,
+                        Nome = riga.Nome,
+                        Descrizione = riga.Descrizione,
                         Id = Guid.NewGuid().ToString(),
-                        Note = xx.Note,
+                        Note = riga.Note,
                         Posizione = "",
-                        Scaffale = xx.Scaffale
+                        Scaffale = riga.Scaffale
                     };
                     // Verso stays unset here. The transfer waits in _bolla until a technician is
                     // picked on the selection page.
@@ -314,23 +314,23 @@ namespace DraveRen.Views
             else if (action == "Mio magazzino")
             {
                 var quanto = await DisplayPromptAsync("Spostamento verso mio magazzino", "Indicare la quantità", "OK", "Cancel", "Quantità", keyboard: Keyboard.Numeric, initialValue: "1");
-                int xq = 0;
-                int.TryParse(quanto, out xq);
-                if (xq > 0 && xq <= xx.Quanto)
+                int quantita = 0;
+                int.TryParse(quanto, out quantita);
+                if (quantita > 0 && quantita <= riga.Quanto)
                 {
                     Stock sposta = new Stock
                     {
-                        Quanto = xq,
-                        Codice = xx.Codice,
-                        CodiceCorrelato = xx.CodiceCorrelato,
-                        Nome = xx.Nome,
-                        Descrizione = xx.Descrizione,
-                        Ean = xx.Ean,
+                        Quanto = quantita,
+                        Codice = riga.Codice,
+                        CodiceCorrelato = riga.CodiceCorrelato,
+                        Nome = riga.Nome,
+                        Descrizione = riga.Descrizione,
+                        Ean = riga.Ean,
                         Id = Guid.NewGuid().ToString(),
-                        Note = xx.Note,
+                        Note = riga.Note,
                         Posizione = "",
-                        Scaffale = xx.Scaffale,
-                        Scorta = xx.Scorta
+                        Scaffale = riga.Scaffale,
+                        Scorta = riga.Scorta
                     };
                     _bolla = new Spostamento
                     {
@@ -378,13 +378,13 @@ namespace DraveRen.Views
 
         private async void Esterni_Clicked(object sender, EventArgs e)
         {
-            Button bb = sender as Button;
-            Stock xx = bb.BindingContext as Stock;
-            if (xx == null)
+            Button bottone = sender as Button;
+            Stock riga = bottone.BindingContext as Stock;
+            if (riga == null)
                 return;
             if (AppManager.IsAdmin)
             {
-                SelectDipeStockAttrezziPage.Codice = xx.Codice;
+                SelectDipeStockAttrezziPage.Codice = riga.Codice;
                 await Navigation.PushAsync(new SelectDipeStockAttrezziPage());
 
                 SelectDipeStockAttrezziPage.Selezionato -= SelectDipeStockPage_Selezionato;
@@ -394,28 +394,28 @@ namespace DraveRen.Views
             {
                 // For non-admins the summary row is replaced by the employee's own stock row. This
                 // makes the quantity check use what they actually hold.
-                xx = AppManager.StockAttrezzi.Items.FirstOrDefault(o => o.Codice == xx.Codice && o.Posizione == AppManager.CurrentDipendente.Id);
-                if (xx == null)
+                riga = AppManager.StockAttrezzi.Items.FirstOrDefault(o => o.Codice == riga.Codice && o.Posizione == AppManager.CurrentDipendente.Id);
+                if (riga == null)
                     return;
                 // The only destination offered here is the warehouse.
                 string action = "Magazzino";
                 if (action == "Magazzino")
                 {
                     var quanto = await DisplayPromptAsync("Spostamento verso magazzino", "Indicare la quantità", "OK", "Cancel", "Quantità", keyboard: Keyboard.Numeric, initialValue: "1");
-                    int xq = 0;
-                    int.TryParse(quanto, out xq);
-                    if (xq > 0 && xq <= xx.Quanto)
+                    int quantita = 0;
+                    int.TryParse(quanto, out quantita);
+                    if (quantita > 0 && quantita <= riga.Quanto)
                     {
                         Stock sposta = new Stock
                         {
-                            Quanto = xq,
-                            Codice = xx.Codice,
-                            Nome = xx.Nome,
-                            Descrizione = xx.Descrizione,
+                            Quanto = quantita,
+                            Codice = riga.Codice,
+                            Nome = riga.Nome,
+                            Descrizione = riga.Descrizione,
                             Id = Guid.NewGuid().ToString(),
-                            Note = xx.Note,
+                            Note = riga.Note,
                             Posizione = "",
-                            Scaffale = xx.Scaffale
+                            Scaffale = riga.Scaffale
                         };
                         Spostamento bolletta = new Spostamento
                         {
@@ -441,12 +441,12 @@ namespace DraveRen.Views
             SelectDipeStockAttrezziPage.Selezionato -= SelectDipeStockPage_Selezionato;
             // The dialogs below start one second after the selection arrives.
             await System.Threading.Tasks.Task.Delay(1000);
-            Stock xx = e as Stock;
-            if (xx == null)
+            Stock riga = e as Stock;
+            if (riga == null)
                 return;
             // Posizione of the selected row is the holder's id. If it does not match a known
             // employee, no transfer is offered.
-            Dipendente dipe = AppManager.Dipendenti.Items.FirstOrDefault(o => o.Id == xx.Posizione);
+            Dipendente dipe = AppManager.Dipendenti.Items.FirstOrDefault(o => o.Id == riga.Posizione);
             if (dipe == null)
                 return;
             // Cancelling returns "Annulla" or null, which matches neither branch.
@@ -454,22 +454,22 @@ namespace DraveRen.Views
             if (action == "Magazzino")
             {
                 var quanto = await DisplayPromptAsync("Spostamento verso magazzino", "Indicare la quantità", "OK", "Cancel", "Quantità", keyboard: Keyboard.Numeric, initialValue: "1");
-                int xq = 0;
-                int.TryParse(quanto, out xq);
+                int quantita = 0;
+                int.TryParse(quanto, out quantita);
                 // The bound is the quantity held by the selected employee, not the warehouse
                 // quantity.
-                if (xq > 0 && xq <= xx.Quanto)
+                if (quantita > 0 && quantita <= riga.Quanto)
                 {
                     Stock sposta = new Stock
                     {
-                        Quanto = xq,
-                        Codice = xx.Codice,
-                        Nome = xx.Nome,
-                        Descrizione = xx.Descrizione,
+                        Quanto = quantita,
+                        Codice = riga.Codice,
+                        Nome = riga.Nome,
+                        Descrizione = riga.Descrizione,
                         Id = Guid.NewGuid().ToString(),
-                        Note = xx.Note,
+                        Note = riga.Note,
                         Posizione = "",
-                        Scaffale = xx.Scaffale
+                        Scaffale = riga.Scaffale
                     };
                     Spostamento bolletta = new Spostamento
                     {
@@ -490,20 +490,20 @@ namespace DraveRen.Views
             else if (action == "Tecnico")
             {
                 var quanto = await DisplayPromptAsync("Spostamento verso tecnico", "Indicare la quantità", "OK", "Cancel", "Quantità", keyboard: Keyboard.Numeric, initialValue: "1");
-                int xq = 0;
-                int.TryParse(quanto, out xq);
-                if (xq > 0 && xq <= xx.Quanto)
+                int quantita = 0;
+                int.TryParse(quanto, out quantita);
+                if (quantita > 0 && quantita <= riga.Quanto)
                 {
                     Stock sposta = new Stock
                     {
-                        Quanto = xq,
-                        Codice = xx.Codice,
-                        Nome = xx.Nome,
-                        Descrizione = xx.Descrizione,
+                        Quanto = quantita,
+                        Codice = riga.Codice,
+                        Nome = riga.Nome,
+                        Descrizione = riga.Descrizione,
                         Id = Guid.NewGuid().ToString(),
-                        Note = xx.Note,
+                        Note = riga.Note,
                         Posizione = "",
-                        Scaffale = xx.Scaffale
+                        Scaffale = riga.Scaffale
                     };
                     _bolla = new Spostamento
                     {

@@ -60,44 +60,44 @@ namespace DraveRen.Views
 
             if (!string.IsNullOrEmpty(searchbar1.Text))
             {
-                string fi = searchbar1.Text.ToLower();
-                dati = AppManager.Stock.Items.Where(o => (o.Codice ?? "").ToLower().Contains(fi) || (o.Descrizione ?? "").ToLower().Contains(fi) || (o.Note ?? "").ToLower().Contains(fi) || (o.Scaffale ?? "").ToLower().Contains(fi)).ToList();
+                string filtro = searchbar1.Text.ToLower();
+                dati = AppManager.Stock.Items.Where(o => (o.Codice ?? "").ToLower().Contains(filtro) || (o.Descrizione ?? "").ToLower().Contains(filtro) || (o.Note ?? "").ToLower().Contains(filtro) || (o.Scaffale ?? "").ToLower().Contains(filtro)).ToList();
             }
             else
                 dati = AppManager.Stock.Items.ToList();
 
             // One summary row per code, as RiepilogoPage.CreaStock: warehouse pieces, used pieces,
             // and the rest held by the technicians.
-            foreach (var arti in dati.Where(o => o.Pezzi > 0).OrderBy(o => o.Codice).GroupBy(o => o.Codice))
+            foreach (var gruppo in dati.Where(o => o.Pezzi > 0).OrderBy(o => o.Codice).GroupBy(o => o.Codice))
             {
-                Articolo kk = AppManager.Articoli.Items.FirstOrDefault(o => o.Codice == arti.Key);
-                if (kk == null)
+                Articolo articolo = AppManager.Articoli.Items.FirstOrDefault(o => o.Codice == gruppo.Key);
+                if (articolo == null)
                     continue;
 
-                Stock tr = new Stock
+                Stock stock = new Stock
                 {
-                    Codice = kk.Codice,
-                    CodiceCorrelato = kk.CodiceCorrelato,
-                    Nome = kk.Nome,
-                    Descrizione = kk.Descrizione,
+                    Codice = articolo.Codice,
+                    CodiceCorrelato = articolo.CodiceCorrelato,
+                    Nome = articolo.Nome,
+                    Descrizione = articolo.Descrizione,
                     Id = Guid.NewGuid().ToString(),
-                    Note = kk.Note,
+                    Note = articolo.Note,
                     Posizione = AppManager.GUI_MAGAZZINO,
-                    Pezzi = arti.Where(o => o.Posizione == AppManager.GUI_MAGAZZINO).Sum(o => o.Pezzi),
-                    Usato = arti.Where(o => o.Posizione == AppManager.GUI_USATO).Sum(o => o.Pezzi),
-                    Scaffale = kk.Scaffale,
-                    ScaffaleUsato = arti.Select(o => o.ScaffaleUsato).FirstOrDefault(o => !string.IsNullOrEmpty(o)) ?? kk.ScaffaleUsato,
-                    ScaffaleEsterni = arti.Select(o => o.ScaffaleEsterni).FirstOrDefault(o => !string.IsNullOrEmpty(o)),
-                    Scorta = kk.Scorta,
+                    Pezzi = gruppo.Where(o => o.Posizione == AppManager.GUI_MAGAZZINO).Sum(o => o.Pezzi),
+                    Usato = gruppo.Where(o => o.Posizione == AppManager.GUI_USATO).Sum(o => o.Pezzi),
+                    Scaffale = articolo.Scaffale,
+                    ScaffaleUsato = gruppo.Select(o => o.ScaffaleUsato).FirstOrDefault(o => !string.IsNullOrEmpty(o)) ?? articolo.ScaffaleUsato,
+                    ScaffaleEsterni = gruppo.Select(o => o.ScaffaleEsterni).FirstOrDefault(o => !string.IsNullOrEmpty(o)),
+                    Scorta = articolo.Scorta,
                     Nuovo = false,
                 };
-                tr.Esterni = arti.Sum(o => o.Pezzi) - tr.Pezzi - tr.Usato;
+                stock.Esterni = gruppo.Sum(o => o.Pezzi) - stock.Pezzi - stock.Usato;
 
                 if (AppManager.IsAdmin)
-                    tr.EsterniEnable = tr.Esterni > 0;
+                    stock.EsterniEnable = stock.Esterni > 0;
                 else
-                    tr.EsterniEnable = dati.FirstOrDefault(o => o.Codice == tr.Codice && o.Posizione == AppManager.CurrentDipendente.Id) != null;
-                viewModel.Items.Add(tr);
+                    stock.EsterniEnable = dati.FirstOrDefault(o => o.Codice == stock.Codice && o.Posizione == AppManager.CurrentDipendente.Id) != null;
+                viewModel.Items.Add(stock);
             }
 
             viewModel.SyncPage();
@@ -166,10 +166,10 @@ namespace DraveRen.Views
         /// </summary>
         private void Scaffale_Clicked(object sender, EventArgs e)
         {
-            Stock xx = (sender as Button)?.BindingContext as Stock;
-            if (xx == null)
+            Stock stock = (sender as Button)?.BindingContext as Stock;
+            if (stock == null)
                 return;
-            var cb = new ChangeBox(xx)
+            var cb = new ChangeBox(stock)
             {
                 AbortAction = () => Navigation.PopModalAsync(),
                 ConfirmAction = async (scaf) =>
@@ -177,7 +177,7 @@ namespace DraveRen.Views
                     string esterni = scaf.First(o => o.Description == "ESTERNI").Items.Last().Codice;
                     string usato = scaf.First(o => o.Description == "USATO").Items.Last().Codice;
                     await Navigation.PopModalAsync();
-                    foreach (Stock riga in await AppManager.Stock.GetStocks(xx.Codice))
+                    foreach (Stock riga in await AppManager.Stock.GetStocks(stock.Codice))
                     {
                         riga.ScaffaleEsterni = esterni;
                         riga.ScaffaleUsato = usato;

@@ -415,8 +415,8 @@ namespace DraveRen.Views
         /// </summary>
         private void Esterni_Clicked(object sender, EventArgs e)
         {
-            var frm = sender as Button;
-            var bindingContext = frm?.BindingContext as Stock;
+            var bottone = sender as Button;
+            var bindingContext = bottone?.BindingContext as Stock;
             var cb = new ChangeBox(bindingContext)
             {
                 AbortAction = () =>
@@ -432,9 +432,9 @@ namespace DraveRen.Views
                         switch (grp.Description)
                         {
                             case "ESTERNI":
-                                foreach (var nsc in grp.Items)
+                                foreach (var scaffale in grp.Items)
                                 {
-                                    bindingContext.ScaffaleEsterni = nsc.Codice;
+                                    bindingContext.ScaffaleEsterni = scaffale.Codice;
                                 }
                                 break;
                         }
@@ -453,8 +453,8 @@ namespace DraveRen.Views
         /// </summary>
         private void Usato_Clicked(object sender, EventArgs e)
         {
-            var frm = sender as Button;
-            var bindingContext = frm?.BindingContext as Stock;
+            var bottone = sender as Button;
+            var bindingContext = bottone?.BindingContext as Stock;
             var cb = new ChangeBox(bindingContext)
             {
                 AbortAction = () =>
@@ -468,11 +468,11 @@ namespace DraveRen.Views
                         switch (grp.Description)
                         {
                             case "USATO":
-                                foreach (var nsc in grp.Items)
+                                foreach (var scaffale in grp.Items)
                                 {
                                     // With several items in the group, the last code assigned is
                                     // the one kept.
-                                    bindingContext.ScaffaleUsato = nsc.Codice;
+                                    bindingContext.ScaffaleUsato = scaffale.Codice;
                                 }
                                 break;
                         }
@@ -486,8 +486,8 @@ namespace DraveRen.Views
 
         private void Quanto_Clicked(object sender, EventArgs e)
         {
-            var frm = sender as Button;
-            int? qta = frm?.BindingContext as int?;
+            var bottone = sender as Button;
+            int? qta = bottone?.BindingContext as int?;
         }
 
         private async void Button_Clicked_2(object sender, EventArgs e)

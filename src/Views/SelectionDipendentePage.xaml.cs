@@ -23,11 +23,11 @@ namespace DraveRen.Views
         {
             InitializeComponent();
 
-            this.SelectCommand = new Command(async arti =>
+            this.SelectCommand = new Command(async dipendente =>
             {
                 // Listeners are notified before the pop, while this page is still on the
                 // navigation stack.
-                SelectionDipendentePage.Selezionato?.Invoke(this, arti);
+                SelectionDipendentePage.Selezionato?.Invoke(this, dipendente);
                 await Navigation.PopAsync();
             });
 

@@ -134,10 +134,10 @@ namespace DraveRen.Views
 
         private void Picker_SelectedIndexChanged(object sender, EventArgs e)
         {
-            var dr = seledip.SelectedItem as Dipendente;
-            if (dr == null) return;
+            var dipendente = seledip.SelectedItem as Dipendente;
+            if (dipendente == null) return;
 
-            magazzino = dr.Id;
+            magazzino = dipendente.Id;
             Aggiorna();
         }
 
@@ -145,8 +145,8 @@ namespace DraveRen.Views
         
         private async void Sposta(object obj)
         {
-            var xx = obj as Stock;
-            if (xx == null) return;
+            var stock = obj as Stock;
+            if (stock == null) return;
 
             string action = "";
             if (AppManager.IsAdmin)
@@ -159,27 +159,27 @@ namespace DraveRen.Views
                 {
                     var quanto = await DisplayPromptAsync("Spostamento verso magazzino", "Indicare la quantità", "OK", "Cancel", "Quantità",-1, Keyboard.Numeric,"1");
 
-                    // A non-numeric or cancelled entry leaves xq at 0, which the range check below
+                    // A non-numeric or cancelled entry leaves quantita at 0, which the range check below
                     // rejects.
-                    Int32.TryParse(quanto, out int xq);
+                    Int32.TryParse(quanto, out int quantita);
 
                     // The quantity must be between 1 and the quantity held; for example with 5
                     // held, 1 to 5 are accepted and 6 is refused.
-                    if (xq > 0 && xq <= xx.Quanto)
+                    if (quantita > 0 && quantita <= stock.Quanto)
                     {
 
                         // The moved line gets a new Id and an empty Posizione, so it is a separate
                         // record from the source stock line.
                         var sposta = new Stock()
                         {
-                            Quanto = xq,
-                            Codice = xx.Codice,
-                            Nome = xx.Nome,
-                            Descrizione = xx.Descrizione,
+                            Quanto = quantita,
+                            Codice = stock.Codice,
+                            Nome = stock.Nome,
+                            Descrizione = stock.Descrizione,
                             Id = Guid.NewGuid().ToString(),
-                            Note = xx.Note,
+                            Note = stock.Note,
                             Posizione = "",
-                            Scaffale = xx.Scaffale,
+                            Scaffale = stock.Scaffale,
                         };
 
                         var bolletta = new Spostamento()
@@ -202,25 +202,25 @@ namespace DraveRen.Views
             {
                 var quanto = await DisplayPromptAsync("Spostamento verso tecnico", "Indicare la quantità", "OK", "Cancel", "Quantità", -1, Keyboard.Numeric, "1");
 
-                Int32.TryParse(quanto, out int xq);
+                Int32.TryParse(quanto, out int quantita);
 
-                if (xq > 0 && xq <= xx.Quanto)
+                if (quantita > 0 && quantita <= stock.Quanto)
                 {
 
                     var sposta = new Stock()
                     {
-                        Quanto = xq,
-                        Codice = xx.Codice,
-                        CodiceCorrelato = xx.CodiceCorrelato,
-                        Nome = xx.Nome,
-                        Descrizione = xx.Descrizione,
-                        Ean = xx.Ean,
+                        Quanto = quantita,
+                        Codice = stock.Codice,
+                        CodiceCorrelato = stock.CodiceCorrelato,
+                        Nome = stock.Nome,
+                        Descrizione = stock.Descrizione,
+                        Ean = stock.Ean,
                         Id = Guid.NewGuid().ToString(),
-                        Note = xx.Note,
+                        Note = stock.Note,
                         Posizione = "",
-                        Prezzo = xx.Prezzo,
-                        Scaffale = xx.Scaffale,
-                        Scorta = xx.Scorta,
+                        Prezzo = stock.Prezzo,
+                        Scaffale = stock.Scaffale,
+                        Scorta = stock.Scorta,
                     };
                     
                     

@@ -108,10 +108,10 @@ namespace DraveRen.Views
 
         private void Picker_SelectedIndexChanged(object sender, EventArgs e)
         {
-            var dr = seledip.SelectedItem as Dipendente;
-            if (dr == null) return;
+            var dipendente = seledip.SelectedItem as Dipendente;
+            if (dipendente == null) return;
 
-            magazzino = dr.Id;
+            magazzino = dipendente.Id;
             Aggiorna();
         }
 
@@ -155,8 +155,8 @@ namespace DraveRen.Views
 
         private async void Sposta(object obj)
         {
-            var xx = obj as Stock;
-            if (xx == null) return;
+            var stock = obj as Stock;
+            if (stock == null) return;
 
             string action = "";
             if (AppManager.IsAdmin)
@@ -171,21 +171,21 @@ namespace DraveRen.Views
             {
                 var quanto = await DisplayPromptAsync("Spostamento verso magazzino", "Indicare la quantità", "OK", "Cancel", "Quantità", -1, Keyboard.Numeric, "1");
 
-                // A non-numeric or cancelled entry leaves xq at 0, which the range check rejects.
-                Int32.TryParse(quanto, out int xq);
+                // A non-numeric or cancelled entry leaves quantita at 0, which the range check rejects.
+                Int32.TryParse(quanto, out int quantita);
 
-                if (xq > 0 && xq <= xx.Pezzi)
+                if (quantita > 0 && quantita <= stock.Pezzi)
                 {
                     var sposta = new Stock()
                     {
-                        Pezzi = xq,
-                        Codice = xx.Codice,
-                        Nome = xx.Nome,
-                        Descrizione = xx.Descrizione,
+                        Pezzi = quantita,
+                        Codice = stock.Codice,
+                        Nome = stock.Nome,
+                        Descrizione = stock.Descrizione,
                         Id = Guid.NewGuid().ToString(),
-                        Note = xx.Note,
+                        Note = stock.Note,
                         Posizione = "",
-                        Scaffale = xx.Scaffale,
+                        Scaffale = stock.Scaffale,
                     };
 
                     // Verso is a Dipendente, so the slip is not stored as going to a customer.
@@ -209,24 +209,24 @@ namespace DraveRen.Views
             {
                 var quanto = await DisplayPromptAsync("Spostamento verso tecnico", "Indicare la quantità", "OK", "Cancel", "Quantità", -1, Keyboard.Numeric, "1");
 
-                Int32.TryParse(quanto, out int xq);
+                Int32.TryParse(quanto, out int quantita);
 
-                if (xq > 0 && xq <= xx.Pezzi)
+                if (quantita > 0 && quantita <= stock.Pezzi)
                 {
                     var sposta = new Stock()
                     {
-                        Pezzi = xq,
-                        Codice = xx.Codice,
-                        CodiceCorrelato = xx.CodiceCorrelato,
-                        Nome = xx.Nome,
-                        Descrizione = xx.Descrizione,
-                        Ean = xx.Ean,
+                        Pezzi = quantita,
+                        Codice = stock.Codice,
+                        CodiceCorrelato = stock.CodiceCorrelato,
+                        Nome = stock.Nome,
+                        Descrizione = stock.Descrizione,
+                        Ean = stock.Ean,
                         Id = Guid.NewGuid().ToString(),
-                        Note = xx.Note,
+                        Note = stock.Note,
                         Posizione = "",
-                        Prezzo = xx.Prezzo,
-                        Scaffale = xx.Scaffale,
-                        Scorta = xx.Scorta,
+                        Prezzo = stock.Prezzo,
+                        Scaffale = stock.Scaffale,
+                        Scorta = stock.Scorta,
                     };
 
                     // The destination is known only after the employee selection page reports back.
