@@ -107,9 +107,9 @@ namespace DraveRen.Services
             _th_preventivi.Elapsed += async (sender, ee) =>
             {
                 if (!IsAdmin) return;
-                var pp=new PersistUnit();
-                pp.Name="Preventivi";
-                var preventivi = await PrimaryAdapter.ExecuteSpecialAsync("LAST",pp);
+                var pu=new PersistUnit();
+                pu.Name="Preventivi";
+                var preventivi = await PrimaryAdapter.ExecuteSpecialAsync("LAST",pu);
                 DateTime ultimadata;
                 DateTime.TryParse(preventivi.ToString(), out ultimadata);
                 if (ultimadata > data_precedente)
@@ -141,14 +141,14 @@ namespace DraveRen.Services
                         return;
                 }
             }
-            if (x is ContentPage pp)
+            if (x is ContentPage pagina)
             {
-                var orig = pp.Content;
-                pp.Content = null;
-                var par = new Grid();
-                par.Children.Add(orig);
-                par.Children.Add(toast);
-                pp.Content = par;
+                var orig = pagina.Content;
+                pagina.Content = null;
+                var griglia = new Grid();
+                griglia.Children.Add(orig);
+                griglia.Children.Add(toast);
+                pagina.Content = griglia;
             }
         }
 

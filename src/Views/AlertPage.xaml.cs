@@ -19,14 +19,14 @@ namespace DraveRen.Views
             _th.Elapsed += (sender,ee)=>
             {
                 // Stopping first makes this a one-shot delay. Elapsed runs off the UI thread, so
-                // wh is marshalled back to it.
+                // Carica is marshalled back to it.
                 _th.Stop();
-                Device.BeginInvokeOnMainThread(wh);
+                Device.BeginInvokeOnMainThread(Carica);
             };
             _th.Start();
         }
 
-        void wh()
+        void Carica()
         {
             // Set before BindingContext, so rows created from Items read the final value. IsAdmin
             // raises no change notification.
@@ -40,7 +40,7 @@ namespace DraveRen.Views
         {
             base.OnAppearing();
 
-            // Until the timer fires, _viewModel is null, and the first load happens in wh instead.
+            // Until the timer fires, _viewModel is null, and the first load happens in Carica instead.
             if(_viewModel!=null)
             {
                 _viewModel.OnAppearing();

@@ -20,12 +20,12 @@ namespace DraveRen.Views
             _th.Elapsed += (sender, ee) =>
             {
                 _th.Stop();
-                Device.BeginInvokeOnMainThread(wh);
+                Device.BeginInvokeOnMainThread(Carica);
             };
             _th.Start();
         }
 
-        void wh()
+        void Carica()
         {
             AppManager.Stock.Loaded += Stock_Loaded;
             if (!AppManager.Stock.IsLoaded)

@@ -77,8 +77,6 @@ namespace DraveRen.Views
 
         public Command CorrelaRecords => new Command(CaricaDatiPaged);
 
-        private RiepilogoPage vDataSource => this;
-
         private void Stock_Loaded1(object sender, EventArgs e)
         {
             CaricaDatiPaged();
@@ -442,7 +440,7 @@ namespace DraveRen.Views
                     // The modal is popped before the move is saved, so the picker closes even
                     // while MovimentaScaffale runs.
                     Navigation.PopModalAsync();
-                    vDataSource.MovimentaScaffale(bindingContext);
+                    MovimentaScaffale(bindingContext);
                 }
             };
             Navigation.PushModalAsync(cb, true);
@@ -478,7 +476,7 @@ namespace DraveRen.Views
                         }
                     }
                     Navigation.PopModalAsync();
-                    vDataSource.MovimentaScaffale(bindingContext);
+                    MovimentaScaffale(bindingContext);
                 }
             };
             Navigation.PushModalAsync(cb, true);
