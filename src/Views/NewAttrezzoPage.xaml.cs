@@ -11,12 +11,6 @@ namespace DraveRen.Views
     public partial class NewAttrezzoPage : ContentPage
     {
         /// <summary>
-        /// Stock records whose Posizione equals this value are the main-warehouse records; the
-        /// quantity field reads and writes only those.
-        /// </summary>
-        private const string IdMagazzino = AppManager.GUI_MAGAZZINO;
-
-        /// <summary>
         /// Set by the caller before navigating here; the constructor consumes it and resets it to
         /// null, so each value opens one page only.
         /// </summary>
@@ -123,7 +117,7 @@ namespace DraveRen.Views
                     scorta.Scorta = Item.Scorta;
                     scorta.Alert_15 = Item.Alert_15;
 
-                    if (scorta.Posizione == IdMagazzino)
+                    if (scorta.Posizione == AppManager.GUI_MAGAZZINO)
                     {
                         scorta.Quanto = quanto;
                         magoBool = true;
@@ -145,7 +139,7 @@ namespace DraveRen.Views
                         Ean = Item.Ean,
                         Id = Guid.NewGuid().ToString(),
                         Note = Item.Note,
-                        Posizione = IdMagazzino,
+                        Posizione = AppManager.GUI_MAGAZZINO,
                         Quanto = quanto,
                         Prezzo = Item.Prezzo,
                         Scaffale = Item.Scaffale,

@@ -17,9 +17,6 @@ namespace DraveRen.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RiepilogoPage : ContentPage
     {
-        private const string PosizioneMagazzino = AppManager.GUI_MAGAZZINO;
-        private const string PosizioneUsato = AppManager.GUI_USATO;
-
         public PagerViewModel<Stock> viewModel { get; set; } = new PagerViewModel<Stock>();
         public PagerViewModel<Stock> viewPrint { get; set; } = new PagerViewModel<Stock>();
 
@@ -244,14 +241,14 @@ namespace DraveRen.Views
                 Ean = articolo.Ean,
                 Id = Guid.NewGuid().ToString(),
                 Note = articolo.Note,
-                Posizione = PosizioneMagazzino,
-                Pezzi = righe.Where(o => o.Posizione == PosizioneMagazzino).Sum(o => o.Pezzi),
+                Posizione = AppManager.GUI_MAGAZZINO,
+                Pezzi = righe.Where(o => o.Posizione == AppManager.GUI_MAGAZZINO).Sum(o => o.Pezzi),
                 Prezzo = articolo.Prezzo,
                 Scaffale = articolo.Scaffale,
                 ScaffaleUsato = righe.Select(o => o.ScaffaleUsato).FirstOrDefault(o => !string.IsNullOrEmpty(o)) ?? articolo.ScaffaleUsato,
                 ScaffaleEsterni = righe.Select(o => o.ScaffaleEsterni).FirstOrDefault(o => !string.IsNullOrEmpty(o)),
                 Scorta = articolo.Scorta,
-                Usato = righe.Where(o => o.Posizione == PosizioneUsato).Sum(o => o.Pezzi),
+                Usato = righe.Where(o => o.Posizione == AppManager.GUI_USATO).Sum(o => o.Pezzi),
                 Nuovo = false,
                 Idfornitore = articolo.Idfornitore,
                 Fornitore = articolo.Fornitore,
